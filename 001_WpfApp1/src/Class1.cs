@@ -8,7 +8,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Windows;
 using System.Windows.Forms;
-using WpfApp1.txtfile;
 using DataTable = System.Data.DataTable;
 
 namespace WpfApp1

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Text.RegularExpressions;
 using WpfApp1.tools;
-using WpfApp1.b3typANDScene;
 using ICSharpCode.AvalonEdit;
 
 namespace WpfApp1

@@ -1,4 +1,3 @@
-using ICSharpCode.AvalonEdit.Document;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using System;
@@ -11,8 +10,6 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
-using WpfApp1.CustomControl;
-using WpfApp1.ZTree;
 
 namespace WpfApp1
 {

@@ -5,7 +5,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using ICSharpCode.SharpZipLib.Zip;
-using 传奇3资源工具;
 
 namespace WpfApp1
 {

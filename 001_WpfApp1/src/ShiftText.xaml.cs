@@ -1,4 +1,3 @@
-using ICSharpCode.AvalonEdit.Document;
 using Microsoft.Win32;
 using NPOI.SS.Formula.Functions;
 using NPOI.SS.Formula.PTG;
@@ -18,6 +17,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using WpfApp1.tools;
 using ColorConverter = System.Windows.Media.ColorConverter;
+using Match = System.Text.RegularExpressions.Match;
 
 namespace WpfApp1
 {

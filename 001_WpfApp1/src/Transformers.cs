@@ -7,7 +7,6 @@ using System.IO;
 using System.Threading;
 using System.Windows;
 using System.Security.Cryptography;
-using Ini;
 using log4net;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;

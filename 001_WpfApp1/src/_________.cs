@@ -15,15 +15,11 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Xml.Linq;
-using ICSharpCode.AvalonEdit.Document;
-using ImageLibraries;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json.Linq;
 using NPOI.POIFS.FileSystem;
 using NPOI.SS.Formula.Functions;
 using NPOI.SS.UserModel;
-using SoundLibraries;
-using static WpfApp1.GiftAction;
 using static WpfApp1.ResXlsPack;
 using Point = System.Windows.Point;
 
@@ -60,6 +56,20 @@ namespace WpfApp1
         public NoActEnum no_act_name { get; set; }
 
         public IgnoreOffsetEnum ignor_offset { get; set; }
+    }
+
+    /// <summary>no_act_name: 1 leaves the action name out of the frame file names.</summary>
+    public enum NoActEnum
+    {
+        WithActName = 0,
+        NoActName = 1
+    }
+
+    /// <summary>ignore_offset: 1 drops the frames' offsets.</summary>
+    public enum IgnoreOffsetEnum
+    {
+        KeepOffset = 0,
+        IgnoreOffset = 1
     }
 
     internal class ActionListInfo : INotifyPropertyChanged

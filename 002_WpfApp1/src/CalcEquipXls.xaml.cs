@@ -9,7 +9,6 @@ using WpfApp1;
 using System.ComponentModel;
 using System.Windows.Threading;
 using ICSharpCode.AvalonEdit;
-using ICSharpCode.AvalonEdit.Document;
 
 namespace WpfApp1
 {

@@ -535,7 +535,7 @@ namespace WpfApp1
         /// <param name="e"></param>
         private void enterReslClicked(object sender, RoutedEventArgs e)
         {
-            ResPack itemResPack = new ResPack();
+            ResXlsPack itemResPack = new ResXlsPack();
             itemResPack.Owner = this;
             itemResPack.Show();
             this.Hide();

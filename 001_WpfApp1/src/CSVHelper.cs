@@ -1,0 +1,1 @@
+namespace WpfApp1 { public class CSVHelper { } }

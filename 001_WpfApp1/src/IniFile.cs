@@ -1,0 +1,1 @@
+namespace Ini { public class IniFile { } }

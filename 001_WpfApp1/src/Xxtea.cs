@@ -1,0 +1,1 @@
+namespace Xxtea { public static class XXTEA { } }

@@ -1,0 +1,1 @@
+namespace Common { public static class DownloadHelper { } }
