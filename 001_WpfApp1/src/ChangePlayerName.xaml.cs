@@ -102,6 +102,7 @@ namespace WpfApp1
             }
 
             SetProcedureState(true);
+            SaveVersions();
             usePath = textBox1.Text; 
             // Only top-level .plist files are taken. Each one is moved together with the
             // same-named .png beside it.

@@ -158,7 +158,7 @@ namespace WpfApp1
             int startOne = string.IsNullOrEmpty(match.Value) ? 10000 : match.Index;
             int startThree = string.IsNullOrEmpty(match2.Value) ? 10000 : match2.Index;
             int startFour = string.IsNullOrEmpty(match3.Groups[1].Value) ? 10000 : match3.Groups[1].Index;
-            if (startOne < match2.Index && startOne < startFour)
+            if (startOne < startThree && startOne < startFour)
             {
                 symbolStr = match.Value;
                 symbolIndex = match.Index;
@@ -294,7 +294,7 @@ namespace WpfApp1
                         }
                         // Tags are found by substring, in the spellings listed only. The order of
                         // the tests below decides which branch a tag reaches.
-                        if (str.Contains("itembox:") || str.Contains("itembox:".ToUpper()) || str.Contains("itembox:".ToLower()))
+                        if (str.Contains("Itembox:") || str.Contains("itembox:".ToUpper()) || str.Contains("itembox:".ToLower()))
                         {
                             List<string> ssTip = GetTips(str);
                             string strTip = string.Empty;

@@ -331,7 +331,7 @@ namespace WpfApp1 {
 				return;
 			}
 			// CheckEncrypt fills pixCount, which CalcPixBGWCompleted reads.
-			if (!string.IsNullOrEmpty(errorStr)) {
+			if (string.IsNullOrEmpty(errorStr)) {
 				CheckEncrypt(inPath);
 			}
 		}
@@ -672,7 +672,8 @@ namespace WpfApp1 {
 							try {
 								// Only maps that still report the default password are re-keyed.
 								// Those return early, so they never reach the counter increment.
-								if (Util.IsNewMap(infile, "DEFAULT_MAP_PASSWORD")) {
+								if (Util.IsNewMap(filePath, "DEFAULT_MAP_PASSWORD")) {
+									File.Copy(filePath, infile, true);
 									ResetMapFilePassword(infile, useKey);
 									if (!Util.IsNewMap(infile, useKey)) {
 										File.Copy(filePath, infile, true);
@@ -863,6 +864,7 @@ namespace WpfApp1 {
 					runStr += "文件含有中文, 不生成首包。 \n(不使用平台首包功能可以忽略, 不影响更新)";
                 }
 				Util.OpenSelPath(outPath);
+				System.Windows.MessageBox.Show(runStr, "结果");
 			} else {
 				System.Windows.MessageBox.Show("运行失败\n" + errorStr, "结果");
 			}
@@ -1169,7 +1171,7 @@ namespace WpfApp1 {
 			string animDir = Path.Combine(textBox1.Text, "scene");
 			string mp3vDir = Path.Combine(textBox1.Text, "mp3");
 			string sceneDir = Path.Combine(textBox1.Text, "anim");
-			int tmp_x = 0, tmp_y = 1;
+			int tmp_x = 0, tmp_y = 0;
 			if (x == animDir || x == mp3vDir || x == sceneDir) {
 				tmp_x = 2;
 			} else if (y == animDir || y == mp3vDir || y == sceneDir) {

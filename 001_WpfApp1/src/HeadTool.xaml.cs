@@ -44,7 +44,7 @@ namespace WpfApp1
             tjWorker.WorkerSupportsCancellation = true;
             tjWorker.DoWork += new DoWorkEventHandler(TjWork_Handler);
             tjWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunTjCompleted_Handler);
-            bgWorker.ProgressChanged += new ProgressChangedEventHandler(ProgressChanged_Handler);
+            tjWorker.ProgressChanged += new ProgressChangedEventHandler(ProgressChanged_Handler);
         }
 
         /// <summary>
@@ -224,6 +224,7 @@ namespace WpfApp1
                 args.Cancel = true;
                 return;
             }
+            int doneNum = 0;
 
             Parallel.ForEach(Directory.GetFiles(inPath, "*.*", SearchOption.TopDirectoryOnly)
                         .Where(s => s.ToLower().EndsWith(".png")), new ParallelOptions { MaxDegreeOfParallelism = 10, CancellationToken = token },
@@ -251,6 +252,7 @@ namespace WpfApp1
                 img1.Save(toPath);
                 // Image.FromFile keeps the source file locked until the image is disposed.
                 img.Dispose();
+                tjWorker.ReportProgress(Interlocked.Increment(ref doneNum));
 
                 return;
             });

@@ -127,14 +127,14 @@ namespace WpfApp1
                 int H = info.getHeight();
 
                 byte[] RGBs = tex.getRGBs();
-                Bitmap bm = new Bitmap(w, H, PixelFormat.Format32bppRgb);
+                Bitmap bm = new Bitmap(w, H, PixelFormat.Format24bppRgb);
                 var rectangle = new Rectangle(0, 0, bm.Width, bm.Height);
                 var data = bm.LockBits(rectangle, ImageLockMode.ReadWrite, bm.PixelFormat);
                 var ptr = data.Scan0;
 
                 // Copies no more than the locked buffer holds, so short or long pixel data neither
-                // overruns nor fails. The bytes must already match the bitmap's row layout: 4
-                // bytes per pixel here, so the stride is w*4.
+                // overruns nor fails. getRGBs gives 3 bytes a pixel in rows padded to 4 bytes, the
+                // layout of this 24bpp bitmap.
                 int copyLength = Math.Min(RGBs.Length, Math.Abs(data.Stride) * data.Height);
                 Marshal.Copy(RGBs, 0, ptr, copyLength);
                 bm.UnlockBits(data);
@@ -199,6 +199,39 @@ namespace WpfApp1
             
             img.Dispose();
             img = null;
+        }
+
+        /// <summary>
+        /// 加纯黑底 (WipeBlack's button, OutBigImg's cache copy): saves the image drawn over black
+        /// at outPath, so transparent areas come out black; the size is unchanged. An image that
+        /// cannot be read or saved is skipped and nothing is written.
+        /// </summary>
+        public static void WipeBlackImageBlack(string inPng, string outPath)
+        {
+            try
+            {
+                var sourcerImg = new Bitmap(inPng, false);
+                var newImg = new Bitmap(sourcerImg.Width, sourcerImg.Height);
+                // Every pixel is first set to black, then the source is drawn over it.
+                for (var i = 0; i < newImg.Width; i++)
+                {
+                    for (var p = 0; p < newImg.Height; p++)
+                    {
+                        newImg.SetPixel(i, p, Color.Black);
+                    }
+                }
+
+                var g = Graphics.FromImage(newImg);
+                g.DrawImage(sourcerImg, new Rectangle(0, 0, sourcerImg.Width, sourcerImg.Height), new Rectangle(0, 0, sourcerImg.Width, sourcerImg.Height), GraphicsUnit.Pixel);
+                newImg.Save(outPath);
+                g.Dispose();
+                sourcerImg.Dispose();
+                newImg.Dispose();
+            }
+            catch (Exception)
+            {
+
+            }
         }
 
         /// <summary>
@@ -718,8 +751,8 @@ namespace WpfApp1
 
 
         /// <summary>
-        /// Returns the bounding box of the pixels with nonzero alpha. Width and height are the last
-        /// index minus the first, so a single visible pixel at (3,5) yields Rect(3,5,0,0).
+        /// Returns the bounding box of the pixels with nonzero alpha. Width and height count the
+        /// pixels, so a single visible pixel at (3,5) yields Rect(3,5,1,1).
         /// </summary>
         public static unsafe Rect GetRectInfo(System.Drawing.Bitmap mybm)
         {
@@ -774,7 +807,7 @@ namespace WpfApp1
             mybm.UnlockBits(mybmData);
             // With no visible pixel, x0 and y0 stay at int.MaxValue, so width and height come out
             // negative and the Rect constructor throws ArgumentException.
-            return new Rect(x0, y0, x1 - x0, y1 - y0);
+            return new Rect(x0, y0, x1 - x0 + 1, y1 - y0 + 1);
         }
     }
 }

@@ -547,6 +547,8 @@ namespace WpfApp1
             }
         }
 
+        public string PathStr => path;
+
         public string Time
         {
             get

@@ -269,9 +269,9 @@ namespace WpfApp1
                         byte[] bytes = new byte[inStream.Length];
                         inStream.Seek(0, SeekOrigin.Begin);
                         inStream.Read(bytes, 0, bytes.Length);
-                        // ISO-8859-1 maps each byte to exactly one char, so decoding never fails
-                        // or drops bytes.
-                        var str = Encoding.GetEncoding("ISO-8859-1").GetString(bytes);
+                        // Read as UTF-8; a BOM already there is dropped, so the writer alone
+                        // decides whether one is written.
+                        var str = Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF');
                         inStream.Close();
 
                         var outStream = new FileStream(path, FileMode.Create);

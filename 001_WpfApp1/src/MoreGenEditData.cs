@@ -379,6 +379,8 @@ namespace WpfApp1
 			}
 		}
 
+		public string PathStr => path;
+
 		public string Time
 		{
 			get { return time; }

@@ -1050,7 +1050,7 @@ namespace WpfApp1
             sourceFile.Read(data, 0, data.Length);
             sourceFile.Close();
             var compressedData = CompressBytes(data);
-            using (var ms = new FileStream(outFilePath, FileMode.OpenOrCreate, FileAccess.Write))
+            using (var ms = new FileStream(outFilePath, FileMode.Create, FileAccess.Write))
             {
                 ms.Write(compressedData, 0, compressedData.Length);
             }

@@ -40,7 +40,7 @@ namespace WpfApp1
             this.Title = this.Title + Util.GetWebsiteStr();
         }
 
-        private static System.Windows.Media.Imaging.BitmapImage BitmapToBitmapImage(System.Drawing.Bitmap bitmap)
+        internal static System.Windows.Media.Imaging.BitmapImage BitmapToBitmapImage(System.Drawing.Bitmap bitmap)
         {
             // Black pixels become transparent so the reference model and the chosen background
             // show through.
@@ -134,7 +134,7 @@ namespace WpfApp1
             double y = image_open.Margin.Top;
             image_open.Margin = new Thickness(x + _x, y + _y, 0, 0);
 
-            this.offset_pos.Content = "坐标：X = " + (x - initWidth) + " ； Y = " + (y - initHeigh);
+            this.offset_pos.Content = "坐标：X = " + (x + _x - initWidth) + " ； Y = " + (y + _y - initHeigh);
         }
 
         private System.Windows.Point GetPos()
@@ -172,38 +172,36 @@ namespace WpfApp1
             // cleared it.
             if (this.file_path != null && this.file_path.Length > 0)
             {
-                // The plain arrow checks below have no else, so they also run for Ctrl+arrow,
-                // making that step 11 pixels (for example Ctrl+Left gives -10 then -1).
                 if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Left)
                 {
                     this.SetPos(-10, 0);
                 }
-                if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Right)
+                else if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Right)
                 {
                     this.SetPos(10, 0);
                 }
-                if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Down)
+                else if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Down)
                 {
                     this.SetPos(0, 10);
                 }
-                if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Up)
+                else if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Up)
                 {
                     this.SetPos(0, -10);
                 }
 
-                if (e.Key == Key.Left)
+                else if (e.Key == Key.Left)
                 {
                     this.SetPos(-1, 0);
                 }
-                if (e.Key == Key.Right)
+                else if (e.Key == Key.Right)
                 {
                     this.SetPos(1, 0);
                 }
-                if (e.Key == Key.Down)
+                else if (e.Key == Key.Down)
                 {
                     this.SetPos(0, 1);
                 }
-                if (e.Key == Key.Up)
+                else if (e.Key == Key.Up)
                 {
                     this.SetPos(0, -1);
                 }

@@ -207,51 +207,49 @@ namespace WpfApp1
             // turns them off.
             if (this.file_path!=null && this.file_path.Length > 0)
             {
-                // With Ctrl held, the plain-arrow checks below also match, so Ctrl+Left moves 10 +
-                // 1 = 11 pixels.
                 if(e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Left)
                 {
                     image_pos.X = (image_pos.X - 10);
                     tlt.X = (int)image_pos.X;
                 }
 
-                if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Right)
+                else if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Right)
                 {
                     image_pos.X = (image_pos.X + 10);
                     tlt.X = (int)image_pos.X;
                 }
 
-                if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Down)
+                else if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Down)
                 {
                     image_pos.Y = (image_pos.Y + 10);
                     tlt.Y = (int)image_pos.Y;
                 }
 
-                if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Up)
+                else if (e.KeyboardDevice.Modifiers.HasFlag(ModifierKeys.Control) && e.Key == Key.Up)
                 {
                     image_pos.Y = (image_pos.Y - 10);
                     tlt.Y = (int)image_pos.Y;
                 }
 
-                if (e.Key == Key.Left)
+                else if (e.Key == Key.Left)
                 {
                     image_pos.X = (image_pos.X - 1);
                     tlt.X = (int)image_pos.X;
                 }
 
-                if (e.Key == Key.Right)
+                else if (e.Key == Key.Right)
                 {
                     image_pos.X = (image_pos.X + 1);
                     tlt.X = (int)image_pos.X;
                 }
 
-                if (e.Key == Key.Down)
+                else if (e.Key == Key.Down)
                 {
                     image_pos.Y = (image_pos.Y + 1);
                     tlt.Y = (int)image_pos.Y;
                 }
 
-                if (e.Key == Key.Up)
+                else if (e.Key == Key.Up)
                 {
                     image_pos.Y = (image_pos.Y - 1);
                     tlt.Y = (int)image_pos.Y;

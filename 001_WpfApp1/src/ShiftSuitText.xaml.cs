@@ -654,6 +654,7 @@ namespace WpfApp1
                 RTPreview2.Document.Blocks.Clear();
                 if (txtList.SelectedIndex < 0 || txtList.SelectedIndex > (txtList.Items.Count - 1))
                 {
+                    changeRTPMes = true;
                     return;
                 }
                 var temp = this.txtList.Items[txtList.SelectedIndex] as SuitTextInfo;

@@ -171,6 +171,7 @@ namespace WpfApp1
                     {
                         FontMes font = new FontMes(typeRowDic[type], "——————————————", defColor, type, true);
                         lsFontList.Add(font);
+                        typeRowDic[type]++;
                     }
                     continue;
                 }
@@ -361,7 +362,7 @@ namespace WpfApp1
                                 var editStr = str.Substring(strIndexOffset, str.Length - strIndexOffset);
                                 newShoeFontList.Add(new FontMes(strIndex, editStr, defColor, layerIndex, feed));
                             }
-                            else if(newShoeFontList.Count > 0 && newShoeFontList.Count - 1 > newShoeFontList.Count - 1)
+                            else if(newShoeFontList.Count > 0)
                             {
                                 newShoeFontList[newShoeFontList.Count - 1].Feed = feed;
                             }

@@ -421,10 +421,6 @@ namespace WpfApp1
                                     // entry has no such field.
                                     if (!string.IsNullOrWhiteSpace(keyInfo.Value[0]) && !string.IsNullOrWhiteSpace(cellContentStr))
                                     {
-                                        // Quotes are escaped before backslashes are handled, so
-                                        // the backslash added here is then doubled, or turned into
-                                        // '/' on the asset-path branch.
-                                        cellContentStr = cellContentStr.Replace("\"", "\\\"");
                                         // Text naming a .png or .mp3 asset with no '<' is treated
                                         // as a path and gets forward slashes; any other text has
                                         // backslashes doubled for the Lua string.
@@ -436,6 +432,9 @@ namespace WpfApp1
                                         {
                                             cellContentStr = cellContentStr.Replace("\\", "\\\\");
                                         }
+                                        // Quotes are escaped after backslashes are handled, so the
+                                        // backslash added here stays single.
+                                        cellContentStr = cellContentStr.Replace("\"", "\\\"");
 
                                         string realOutStr = GetRealOutStr(cellContentStr);
 
@@ -637,14 +636,14 @@ namespace WpfApp1
         /// Turns cell text into a Lua literal. Text containing a comma is never treated as a
         /// number, because double.TryParse accepts thousands separators and "1,000" would become
         /// 1000. Numbers are written through double.ToString, so "12.0" becomes 12. Text with a
-        /// leading zero stays a string: "007" becomes "007" in quotes, and so does "0.5".
+        /// leading zero stays a string: "007" becomes "007" in quotes, while "0.5" stays a number.
         /// </summary>
         private string GetRealOutStr(string inStr)
         {
             double tempD;
             if (!inStr.Contains(",") && double.TryParse(inStr, out tempD))
             {
-                if (inStr.Length > 1 && inStr[0] == '0')
+                if (inStr.Length > 1 && inStr[0] == '0' && inStr[1] != '.')
                 {
                     return "\"" + inStr + "\"";
                 }

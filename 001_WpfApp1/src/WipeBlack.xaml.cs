@@ -43,8 +43,8 @@ namespace WpfApp1
         private BackgroundWorker toPngWorker;
         private int clearColor;
         /// <summary>
-        /// Scaling and export use this field, while renaming uses the Placements constant. Both
-        /// name the same folder.
+        /// Scaling and export use this field, while renaming (Util.MoveImage) uses
+        /// Util.offsetDicName. All name the same folder.
         /// </summary>
         public static string offset_dir_name = "Placements";
         public const string Placements = "Placements";
@@ -697,25 +697,7 @@ namespace WpfApp1
                     string ext = Path.GetExtension(file);
                     var temFileName = "temp_" + addZero + ext;
 
-                    string buildPath1 = Path.Combine(inPath, temFileName);
-                    if (File.Exists(buildPath1))
-                        File.Delete(buildPath1);
-                    File.Move(file, buildPath1);
-
-                    var parentPath = Path.GetDirectoryName(file);
-                    if (parentPath != null)
-                    {
-                        var placementsPath = Path.Combine(parentPath, Placements);
-                        var txtName = Path.Combine(placementsPath, Path.GetFileNameWithoutExtension(file) + ".txt");
-                        if (File.Exists(txtName))
-                        {
-                            var txttemFileName = Path.Combine(placementsPath, temFileName.Replace(ext ?? "", ".txt"));
-                            if (File.Exists(txttemFileName))
-                                File.Delete(txttemFileName);
-                            File.Move(txtName, txttemFileName);
-                        }
-                    }
-
+                    Util.MoveImage(file, temFileName);
 
                 }
                 catch (Exception)
@@ -787,7 +769,7 @@ namespace WpfApp1
             // A non-numeric threshold leaves blackExtent at 0.
             int.TryParse(blackNum.Text, out blackExtent);
             SetProcedureState(true);
-            var allfile = Directory.GetFiles(inPath, "*.*", SearchOption.TopDirectoryOnly);
+            var allfile = Directory.GetFiles(inPath, "*.*", SearchOption.AllDirectories);
             progressBar.Maximum = allfile.Count();
 
             blackWorker = new BackgroundWorker();
@@ -825,6 +807,7 @@ namespace WpfApp1
                 {
                     try
                     {
+                        Util.CheckDir(Path.GetDirectoryName(newFileName));
                         var newTrueFileName = newFileName.Replace(exName, ".png");
                         // clearColor is 1 from the black button and 2 from the pink button.
                         if (clearColor == 1)
@@ -872,6 +855,7 @@ namespace WpfApp1
             inPath = textBox1.Text;
             outPath = textBox2.Text;
             SetProcedureState(true);
+            progressBar.Maximum = Directory.GetFiles(inPath, "*.*", SearchOption.AllDirectories).Count();
             toPngWorker = new BackgroundWorker();
             toPngWorker.WorkerReportsProgress = true;
             toPngWorker.WorkerSupportsCancellation = true;
@@ -908,6 +892,7 @@ namespace WpfApp1
                 {
                     try
                     {
+                        Util.CheckDir(Path.GetDirectoryName(newFileName));
 
                         using (Bitmap sourceImg = new Bitmap(data, false))
                         {
@@ -955,6 +940,7 @@ namespace WpfApp1
             inPath = textBox1.Text;
             outPath = textBox2.Text;
             SetProcedureState(true);
+            progressBar.Maximum = Directory.GetFiles(inPath, "*.*", SearchOption.TopDirectoryOnly).Where(s => s.ToLower().EndsWith(".png")).Count();
             var bgWorker = new BackgroundWorker();
             bgWorker.WorkerReportsProgress = true;
             bgWorker.WorkerSupportsCancellation = true;
@@ -992,33 +978,7 @@ namespace WpfApp1
                     return;
                 }
 
-                try
-                {
-
-                    var outFilePath = Path.Combine(relOutPath, Path.GetFileName(file));
-                    var sourcerImg = new Bitmap(file, false);
-                    var newImg = new Bitmap(sourcerImg.Width, sourcerImg.Height);
-                    // Every pixel is first set to black, then the source is drawn over it, so
-                    // transparent areas come out black. The image size is unchanged.
-                    for (var i = 0; i < newImg.Width; i++)
-                    {
-                        for (var p = 0; p < newImg.Height; p++)
-                        {
-                            newImg.SetPixel(i, p, System.Drawing.Color.Black);
-                        }
-                    }
-
-                    var g = Graphics.FromImage(newImg);
-                    g.DrawImage(sourcerImg, new Rectangle(0, 0, sourcerImg.Width, sourcerImg.Height), new Rectangle(0, 0, sourcerImg.Width, sourcerImg.Height), GraphicsUnit.Pixel);
-                    newImg.Save(outFilePath);
-                    g.Dispose();
-                    sourcerImg.Dispose();
-                    newImg.Dispose();
-                }
-                catch (Exception)
-                {
-
-                }
+                ImageLibraries.WipeBlackImageBlack(file, Path.Combine(relOutPath, Path.GetFileName(file)));
 
                 // Failed images are still counted, so progress reaches the total.
                 worker.ReportProgress(Interlocked.Increment(ref file_num));

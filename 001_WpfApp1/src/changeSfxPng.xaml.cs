@@ -409,7 +409,7 @@ namespace WpfApp1
                     }
                 }
             }
-            // Runs after all sheets are processed. In the input tree it deletes every png without
+            // Runs after all sheets are processed. Under animDir it deletes every png without
             // a same-named plist, then every plist without a png.
             DeletNoneed(null);
         }
@@ -943,7 +943,7 @@ namespace WpfApp1
         private void DeletNoneed(List<string> showDic)
         {
             //先删除不需要的图片，再删除不需要的文件
-            foreach(var item in from s in Directory.GetFiles(inPath, "*.*", SearchOption.AllDirectories)
+            foreach(var item in from s in Directory.GetFiles(animDir, "*.*", SearchOption.AllDirectories)
                          where s.ToLower().EndsWith(".png")
                          select s)
             {
@@ -957,7 +957,7 @@ namespace WpfApp1
                     }                     
                 }                
             }
-            foreach (var item in from s in Directory.GetFiles(inPath, "*.*", SearchOption.AllDirectories)
+            foreach (var item in from s in Directory.GetFiles(animDir, "*.*", SearchOption.AllDirectories)
                                  where s.ToLower().EndsWith(".plist")
                                  select s)
             {
@@ -2322,7 +2322,7 @@ namespace WpfApp1
                     sr3.Dispose();
                     sr3.Close();
                     List<string> keyArr2 = new List<string>();
-                    foreach (KeyValuePair<string, string> item2 in sceneAtlasFormatDic)
+                    foreach (KeyValuePair<string, string> item2 in sceneSpriteFormatDic)
                     {
                         keyArr2.Add(item2.Key);
                     }

@@ -287,7 +287,7 @@ namespace WpfApp1
 
         }
 
-        private string CalcMD5(string png_path)
+        internal static string CalcMD5(string png_path)
         {
             try
             {
@@ -307,7 +307,7 @@ namespace WpfApp1
         {
             if (offset_support)
             {
-                string png_md5 = this.CalcMD5(to_path);
+                string png_md5 = CalcMD5(to_path);
                 this.framename_map_copyfile.Add(filename, png_md5);//自图层文件md5
             }
         }

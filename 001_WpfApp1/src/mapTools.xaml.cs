@@ -149,6 +149,7 @@ namespace WpfApp1
 
             // register the work method of the backgroundworker
             worker.DoWork += new DoWorkEventHandler(TjWork_Handler);
+            worker.ProgressChanged += new ProgressChangedEventHandler(ProgressChanged_Handler);
 
             // register the completed method
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunTjCompleted_Handler);

@@ -803,6 +803,7 @@ namespace WpfApp1
                     if (tjCount > 10 && errorIndex <= 2)
                     {
                         tjCount /= 2;
+                        textbox_var.Text = tjCount.ToString();
                         RunNext();
                         return;
                     }

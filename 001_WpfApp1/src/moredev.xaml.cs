@@ -784,7 +784,7 @@ namespace WpfApp1
 
 
             int xType = 0;
-            int yType = 1;
+            int yType = 0;
 
 
             if (x == scenePath || x == mp3Path || x == animPath)

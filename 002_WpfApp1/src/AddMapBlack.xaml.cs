@@ -188,7 +188,7 @@ namespace WpfApp1
                         frontAreaId = newBackGround - 1;
                         frontTileId = AniGroundArea;
                     }
-                    if (frontAreaId > 0)
+                    if (newBackGround > 0)
                     {
                         MapTileInfo mapInfoTest = new MapTileInfo(i, j, 1, 1, frontTileId + 1, frontAreaId, 0);
                         storeForeData.Add(useKey, mapInfoTest);

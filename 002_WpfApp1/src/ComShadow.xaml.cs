@@ -475,12 +475,7 @@ namespace WpfApp1
             foreach (var txtPath in Directory.GetFiles(pPath, "*.*", SearchOption.TopDirectoryOnly).Where(s => s.ToLower().EndsWith(".txt")))
             {
                 var pngN = Path.GetFileNameWithoutExtension(txtPath);
-                // Only CRLF breaks split the lines. A file with other line breaks yields a single
-                // entry and is skipped.
-                var txts = File.ReadAllText(txtPath,System.Text.Encoding.Default).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-                // The first line is X and the second is Y. Files with fewer lines or non-integer
-                // values are ignored.
-                if (txts.Length > 1 && int.TryParse(txts[0], out var x) && int.TryParse(txts[1], out var y))
+                if (Util.ReadOffsetTxt(txtPath, out var x, out var y))
                 {
                     if (!dic.TryGetValue(pngN, out _))
                     {

@@ -42,6 +42,8 @@ namespace WpfApp1
         {
 
             InitializeComponent();
+            // The tool windows of 001 show this window again when they close.
+            Util.mainScene = this;
 
 
             // When this returns true, bundled tools are unpacked into a tools folder under the
@@ -574,6 +576,238 @@ namespace WpfApp1
             AddMapBlack itemResPack = new AddMapBlack();
             itemResPack.Owner = this;
             itemResPack.Show();
+            this.Hide();
+        }
+        // 角色改名
+        private void ChangePlayerNameClicked(object sender, RoutedEventArgs e)
+        {
+            ChangePlayerName itemChangePlayerName = new ChangePlayerName();
+            itemChangePlayerName.Owner = this;
+            itemChangePlayerName.Show();
+            this.Hide();
+        }
+        // 装备偏移导出
+        private void ChangePosClicked(object sender, RoutedEventArgs e)
+        {
+            ChangePos itemChangePos = new ChangePos();
+            itemChangePos.Owner = this;
+            itemChangePos.Show();
+            this.Hide();
+        }
+        // 清理无用地图
+        private void ClearUselessMapClicked(object sender, RoutedEventArgs e)
+        {
+            ClearUselessMap itemClearUselessMap = new ClearUselessMap();
+            itemClearUselessMap.Owner = this;
+            itemClearUselessMap.Show();
+            this.Hide();
+        }
+        // 版本转换工具
+        private void CreateVersionsClicked(object sender, RoutedEventArgs e)
+        {
+            CreateVersions itemCreateVersions = new CreateVersions();
+            itemCreateVersions.Owner = this;
+            itemCreateVersions.Show();
+            this.Hide();
+        }
+        // 爆率工具
+        private void ExplodeRateClicked(object sender, RoutedEventArgs e)
+        {
+            ExplodeRate itemExplodeRate = new ExplodeRate();
+            itemExplodeRate.Owner = this;
+            itemExplodeRate.Show();
+            this.Hide();
+        }
+        // 界面转换
+        private void FaceChangeClicked(object sender, RoutedEventArgs e)
+        {
+            FaceChange itemFaceChange = new FaceChange();
+            itemFaceChange.Owner = this;
+            itemFaceChange.Show();
+            this.Hide();
+        }
+        // 生成更新包
+        private void GenZipClicked(object sender, RoutedEventArgs e)
+        {
+            GenZip itemGenZip = new GenZip();
+            itemGenZip.Owner = this;
+            itemGenZip.Show();
+            this.Hide();
+        }
+        // 地图挂件大小
+        private void GetObjLengthClicked(object sender, RoutedEventArgs e)
+        {
+            GetObjLength itemGetObjLength = new GetObjLength();
+            itemGetObjLength.Owner = this;
+            itemGetObjLength.Show();
+            this.Hide();
+        }
+        // 怪物头像工具
+        private void HeadToolClicked(object sender, RoutedEventArgs e)
+        {
+            HeadTool itemHeadTool = new HeadTool();
+            itemHeadTool.Owner = this;
+            itemHeadTool.Show();
+            this.Hide();
+        }
+        // 耗时日志
+        private void LookLogClicked(object sender, RoutedEventArgs e)
+        {
+            LookLog itemLookLog = new LookLog();
+            itemLookLog.Owner = this;
+            itemLookLog.Show();
+            this.Hide();
+        }
+        // Lua混淆
+        private void MixLuaClicked(object sender, RoutedEventArgs e)
+        {
+            MixLua itemMixLua = new MixLua();
+            itemMixLua.Owner = this;
+            itemMixLua.Show();
+            this.Hide();
+        }
+        // 压缩加密工具
+        private void NewPngToEtcClicked(object sender, RoutedEventArgs e)
+        {
+            NewPngToEtc itemNewPngToEtc = new NewPngToEtc();
+            itemNewPngToEtc.Owner = this;
+            itemNewPngToEtc.Show();
+            this.Hide();
+        }
+        // 图集分割配置导出
+        private void OutAtlasSplitClicked(object sender, RoutedEventArgs e)
+        {
+            OutAtlasSplit itemOutAtlasSplit = new OutAtlasSplit();
+            itemOutAtlasSplit.Owner = this;
+            itemOutAtlasSplit.Show();
+            this.Hide();
+        }
+        // 外部模板转换
+        private void OutTemplateClicked(object sender, RoutedEventArgs e)
+        {
+            OutTemplate itemOutTemplate = new OutTemplate();
+            itemOutTemplate.Owner = this;
+            itemOutTemplate.Show();
+            this.Hide();
+        }
+        // 装备偏移编辑
+        private void PlayerShowEditorClicked(object sender, RoutedEventArgs e)
+        {
+            PlayerShowEditor itemPlayerShowEditor = new PlayerShowEditor();
+            itemPlayerShowEditor.Owner = this;
+            itemPlayerShowEditor.Show();
+            this.Hide();
+        }
+        // 套装文字编辑
+        private void ShiftSuitTextClicked(object sender, RoutedEventArgs e)
+        {
+            ShiftSuitText itemShiftSuitText = new ShiftSuitText();
+            itemShiftSuitText.Owner = this;
+            itemShiftSuitText.Show();
+            this.Hide();
+        }
+        // 描述编辑
+        private void ShiftTextClicked(object sender, RoutedEventArgs e)
+        {
+            ShiftText itemShiftText = new ShiftText();
+            itemShiftText.Owner = this;
+            itemShiftText.Show();
+            this.Hide();
+        }
+        // 技能描述编辑
+        private void SkillTextClicked(object sender, RoutedEventArgs e)
+        {
+            SkillText itemSkillText = new SkillText();
+            itemSkillText.Owner = this;
+            itemSkillText.Show();
+            this.Hide();
+        }
+        // 图集拆分
+        private void UIPngSplitClicked(object sender, RoutedEventArgs e)
+        {
+            UIPngSplit itemUIPngSplit = new UIPngSplit();
+            itemUIPngSplit.Owner = this;
+            itemUIPngSplit.Show();
+            this.Hide();
+        }
+        // 图片压缩
+        private void UIPngToEtcClicked(object sender, RoutedEventArgs e)
+        {
+            UIPngToEtc itemUIPngToEtc = new UIPngToEtc();
+            itemUIPngToEtc.Owner = this;
+            itemUIPngToEtc.Show();
+            this.Hide();
+        }
+        // 表格转Lua
+        private void UIXlsToLuaClicked(object sender, RoutedEventArgs e)
+        {
+            UIXlsToLua itemUIXlsToLua = new UIXlsToLua();
+            itemUIXlsToLua.Owner = this;
+            itemUIXlsToLua.Show();
+            this.Hide();
+        }
+        // 图片处理
+        private void WipeBlackClicked(object sender, RoutedEventArgs e)
+        {
+            WipeBlack itemWipeBlack = new WipeBlack();
+            itemWipeBlack.Owner = this;
+            itemWipeBlack.Show();
+            this.Hide();
+        }
+        // 特效资源转换
+        private void ChangeSfxPngClicked(object sender, RoutedEventArgs e)
+        {
+            ChangeSfxPng itemChangeSfxPng = new ChangeSfxPng();
+            itemChangeSfxPng.Owner = this;
+            itemChangeSfxPng.Show();
+            this.Hide();
+        }
+        // ChangePosFile
+        private void ChangePosFileClicked(object sender, RoutedEventArgs e)
+        {
+            ChangePosFile itemChangePosFile = new ChangePosFile();
+            itemChangePosFile.Owner = this;
+            itemChangePosFile.Show();
+            this.Hide();
+        }
+        // ChangeResAct
+        private void ChangeResActClicked(object sender, RoutedEventArgs e)
+        {
+            ChangeResAct itemChangeResAct = new ChangeResAct();
+            itemChangeResAct.Owner = this;
+            itemChangeResAct.Show();
+            this.Hide();
+        }
+        // 地图资源批量导出
+        private void cqmapToolsClicked(object sender, RoutedEventArgs e)
+        {
+            cqmapTools itemCqmapTools = new cqmapTools();
+            itemCqmapTools.Owner = this;
+            itemCqmapTools.Show();
+            this.Hide();
+        }
+        // 地图工具
+        private void mapToolsClicked(object sender, RoutedEventArgs e)
+        {
+            mapTools itemMapTools = new mapTools();
+            itemMapTools.Owner = this;
+            itemMapTools.Show();
+            this.Hide();
+        }
+        // 地图工具 (2d)
+        private void mapTools2dClicked(object sender, RoutedEventArgs e)
+        {
+            mapTools2d itemMapTools2d = new mapTools2d();
+            itemMapTools2d.Owner = this;
+            itemMapTools2d.Show();
+            this.Hide();
+        }
+        // 开发资源打包
+        private void MoreDevClicked(object sender, RoutedEventArgs e)
+        {
+            MoreDev itemMoreDev = new MoreDev();
+            itemMoreDev.Owner = this;
+            itemMoreDev.Show();
             this.Hide();
         }
     }

@@ -255,7 +255,7 @@ namespace WpfApp1
             }
 
 
-            using (FileStream newFile = new FileStream(newTextPath, FileMode.OpenOrCreate))
+            using (FileStream newFile = new FileStream(newTextPath, FileMode.Create))
             {
                 StreamWriter newSw = new StreamWriter(newFile);
                 newSw.WriteLine(x);

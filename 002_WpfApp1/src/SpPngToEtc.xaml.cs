@@ -310,10 +310,10 @@ namespace WpfApp1
 						process.WaitForExit();
 						process.Close();
 
-						// A missing encoder result ends this whole list, not just this file.
+						// A missing encoder result skips this file.
 						if (!File.Exists(outPng2))
 						{
-							return;
+							continue;
 						}
 
 						Util.CheckDir(Path.GetDirectoryName(outPng));
@@ -539,7 +539,7 @@ namespace WpfApp1
 				{
 					if (file.Contains("\\anim") || file.Contains("\\scene"))
 					{
-						if (!Util.isEtcFile(file)) return;
+						if (!Util.isEtcFile(file)) continue;
 					}
 
 				}

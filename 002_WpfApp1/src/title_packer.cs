@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -17,10 +18,12 @@ namespace WpfApp1
     class title_packer
     {
         private bool clearBalck;
+        private bool cutAlpha;
         private static CancellationTokenSource cts = new CancellationTokenSource();
-        public string PackerTitle(string input_path, string output_path, string name, string num, out double pack_count,bool _clearBalck)
+        public string PackerTitle(string input_path, string output_path, string name, string num, out double pack_count,bool _clearBalck, bool _cutAlpha)
         {
             clearBalck = _clearBalck;
+            cutAlpha = _cutAlpha;
 
             bool isExists = Directory.Exists(input_path);
             Util.CreateDir(output_path);
@@ -44,9 +47,9 @@ namespace WpfApp1
                 filelist.Add(fi.Name);
             }
             Console.WriteLine("file_count === " +filecont.ToString());
-            // num must parse as an integer, or Int32.Parse throws. For example, frames 0 to 99
-            // with num 10 give a maximum of 99, and ceiling of 9.9 is 10 folders.
-            pack_count = Math.Ceiling(filecont / Int32.Parse(num));
+            // num must parse as an integer, or Int32.Parse throws. Frame n goes to batch n / num,
+            // so frames 0 to 99 with num 10 need 100 / 10 = 10 folders and frames 0 to 100 need 11.
+            pack_count = Math.Ceiling((filecont + 1) / Int32.Parse(num));
             Console.WriteLine("===="+Math.Ceiling(pack_count).ToString());
             for (int idx = 0; idx < pack_count; idx++)
             {
@@ -181,6 +184,40 @@ namespace WpfApp1
             return Math.Floor(file_idx / split_size);
         }
 
+        /// <summary>
+        /// 切割透明: the number of fully transparent rows above the picture, which the cut removes.
+        /// </summary>
+        public int GetSplitHeight(string png)
+        {
+            using (Bitmap bm = new Bitmap(png))
+            {
+                return (int)ImageLibraries.GetRectInfo(bm).Y;
+            }
+        }
+
+        /// <summary>
+        /// Cuts the rows GetSplitHeight counts off the top of a copied frame with a side over 260,
+        /// the frames mapTools2d's count recommendation counts that way; the bottom edge, where
+        /// the frame stands, stays where it was.
+        /// </summary>
+        private void CutTransparent(string png)
+        {
+            Bitmap cut;
+            using (Bitmap src = new Bitmap(png))
+            {
+                if (src.Width <= 260 && src.Height <= 260)
+                    return;
+                int top = (int)ImageLibraries.GetRectInfo(src).Y;
+                cut = new Bitmap(src.Width, src.Height - top);
+                using (Graphics g = Graphics.FromImage(cut))
+                {
+                    g.DrawImage(src, new Rectangle(0, 0, cut.Width, cut.Height), new Rectangle(0, top, cut.Width, cut.Height), GraphicsUnit.Pixel);
+                }
+            }
+            cut.Save(png);
+            cut.Dispose();
+        }
+
         private void reConstr(string from_path, string to_path)
         {
             try
@@ -195,6 +232,10 @@ namespace WpfApp1
                 else
                 {
                     File.Copy(from_path, to_path, true);
+                }
+                if (this.cutAlpha)
+                {
+                    CutTransparent(to_path);
                 }
             }
             catch (Exception e)

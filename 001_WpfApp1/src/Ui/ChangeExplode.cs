@@ -88,7 +88,7 @@ namespace WpfApp1.Ui
                 // For an existing workbook, the scan stops at the first row that is missing, has
                 // no first cell, or has a first cell without "//". That row's index becomes
                 // rowstart, and new drop rows are written from there on.
-                for (int i = 0; i <= sheetInt.LastRowNum; i++)
+                for (int i = 0; i <= sheetInt.LastRowNum + 1; i++)
                 {
                     rowstart = i;
                     IRow rowInt = sheetInt.GetRow(i);

@@ -19,7 +19,11 @@ namespace WpfApp1.Ui
         {
             usePath = inPath;
             this.xmlPath = Path.Combine(inPath, "Data");
-            SetMapInfo();
+            var errInfo = SetMapInfo();
+            if (errInfo != string.Empty)
+            {
+                return errInfo;
+            }
             var baseFilePath = Path.Combine(xmlPath, "cfg_mongen.xls");
             return "导出成功" + "\r\n" + baseFilePath;
         }

@@ -114,7 +114,7 @@ namespace WpfApp1.Ui
                 var sheet = npoi.ReadXml();
                 // Column 1 of each row is matched against the item key from the text lists;
                 // matched rows get the converted remark in column 20, replacing any cell there.
-                for (int i = 0; i < sheet.LastRowNum; i++)
+                for (int i = 0; i <= sheet.LastRowNum; i++)
                 {
                     var row = sheet.GetRow(i);
                     if(row != null && row.GetCell(1) != null)
@@ -150,7 +150,7 @@ namespace WpfApp1.Ui
             {
                 NPOIHelper npoi = new NPOIHelper(outPath);
                 var sheet = npoi.ReadXml();
-                for (int i = 0; i < sheet.LastRowNum; i++)
+                for (int i = 0; i <= sheet.LastRowNum; i++)
                 {
                     var row = sheet.GetRow(i);
                     if (row != null && row.GetCell(1) != null)

@@ -125,7 +125,7 @@ namespace WpfApp1.Ui
             {
                 NPOIHelper npoi = new NPOIHelper(outPathName);
                 var sheet = npoi.ReadOnlydXml(false);
-                for (int i = 0; i < sheet.LastRowNum; i++)
+                for (int i = 0; i <= sheet.LastRowNum; i++)
                 {
                     // Rows are read by numb, which advances in step with i.
                     var row = sheet.GetRow(numb);
@@ -163,7 +163,7 @@ namespace WpfApp1.Ui
                 NPOIHelper npoi = new NPOIHelper(outPathName);
                 var sheet = npoi.ReadOnlydXml(false);
                 numb = 0;
-                for (int i = 0; i < sheet.LastRowNum; i++)
+                for (int i = 0; i <= sheet.LastRowNum; i++)
                 {
                     var row = sheet.GetRow(numb);
                     if (row != null && row.GetCell(0) != null && row.GetCell(1) != null)

@@ -27,9 +27,10 @@ namespace WpfApp1.Ui
             // be read before the remarks, because SaveSuitDictionary only fills sets already
             // present.
             SetGroupDictionary();
-            ReadGroupItemList();// 读出套装集合
+            string outMes = ReadGroupItemList();// 读出套装集合
+            if (outMes != string.Empty) return outMes;
             ReadTxtDir("TzItemDescList.txt");// 读出备注
-            string outMes = SetCfgSuitXls();
+            outMes = SetCfgSuitXls();
             if (outMes != string.Empty) return outMes;
             return "导出成功！";
         }

@@ -61,7 +61,7 @@ namespace WpfApp1.tools
             }
             catch (IOException e)
             {
-                 System.Windows.Forms.MessageBox.Show("错误提示", e.Message);
+                 System.Windows.Forms.MessageBox.Show(e.Message, "错误提示");
                 return;
             }
             try
@@ -70,7 +70,7 @@ namespace WpfApp1.tools
             }
             catch (IOException e)
             {
-                System.Windows.Forms.MessageBox.Show("错误提示", e.Message);
+                System.Windows.Forms.MessageBox.Show(e.Message, "错误提示");
                 return;
             }
             try
@@ -136,7 +136,7 @@ namespace WpfApp1.tools
             }
             catch (Exception e)
             {
-                System.Windows.Forms.MessageBox.Show("错误提示", e.Message);
+                System.Windows.Forms.MessageBox.Show(e.Message, "错误提示");
             }
         }
         /// Method
@@ -194,7 +194,6 @@ namespace WpfApp1.tools
                     {
                         if (imageInfo.getColorBit() == 8)
                         {
-                            bytesIndex++;
                             if (i == 0)
                             {
                                 // Util.skipBytes adds a per-row adjustment at the start of every
@@ -203,7 +202,7 @@ namespace WpfApp1.tools
                             }
 
                             int pixelIndex = (i + j * imageInfo.getWidth()) * 3;
-                            int color = bytes[bytesIndex] & 0xFF;
+                            int color = bytes[bytesIndex++] & 0xFF;
                             file[pixelIndex + 0] = (byte)palletes[color, 3];
                             file[pixelIndex + 1] = (byte)palletes[color, 2];
                             file[pixelIndex + 2] = (byte)palletes[color, 1];
@@ -236,7 +235,7 @@ namespace WpfApp1.tools
                              }
                             catch (Exception e)
                             {
-                                System.Windows.Forms.MessageBox.Show("错误:", e.Message);
+                                System.Windows.Forms.MessageBox.Show(e.Message, "错误:");
 
                                
                             }
