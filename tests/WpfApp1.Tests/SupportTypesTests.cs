@@ -13,7 +13,8 @@ namespace WpfApp1.Tests
 {
     /// <summary>
     /// The small types the windows lean on (CSVHelper, IniFile, XXTEA, Texture, LogHelper,
-    /// title_packer, WipeBlackImageBlack), each called as its caller calls it on files made here.
+    /// title_packer.GetSplitHeight, WipeBlackImageBlack), each called as its caller calls it on
+    /// files made here.
     /// </summary>
     public class SupportTypesTests : IDisposable
     {
@@ -126,29 +127,15 @@ namespace WpfApp1.Tests
             }
         }
 
-        // mapTools2d: frames 0..4 in batches of 2 make three batch folders (the last holds frame 4
-        // alone); 切割透明 cuts the transparent top rows off frames with a side over 260 only.
+        // mapTools2d's count recommendation with 切割透明: the transparent rows above the picture.
+        // (PackerTitle itself names a WPF MessageBox, so Mono cannot run it.)
         [Fact]
-        public void PackerTitleBatchesAndCutsTransparentRows()
+        public void GetSplitHeightCountsTransparentTopRows()
         {
-            string input = Directory.CreateDirectory(Path.Combine(root, "map")).FullName;
-            for (int i = 0; i < 5; i++)
-                using (var bm = i == 0 ? Png(300, 300, 40) : Png(10, 10, 5))
-                    bm.Save(Path.Combine(input, i.ToString("D6") + ".png"), ImageFormat.Png);
-
-            var tp = new title_packer();
-            Assert.Equal(40, tp.GetSplitHeight(Path.Combine(input, "000000.png")));
-            tp.PackerTitle(input, Path.Combine(root, "out"), "a_", "2", out double count, false, true);
-
-            Assert.Equal(3, count);
-            Assert.Equal(new[] { "a_000004.png" }, Directory.GetFiles(Path.Combine(input, "2")).Select(Path.GetFileName));
-            using (var big = new Bitmap(Path.Combine(input, "0", "a_000000.png")))
-            using (var small = new Bitmap(Path.Combine(input, "0", "a_000001.png")))
-            {
-                Assert.Equal(new Size(300, 260), big.Size);
-                Assert.Equal(Color.Red.ToArgb(), big.GetPixel(0, 0).ToArgb());
-                Assert.Equal(new Size(10, 10), small.Size);
-            }
+            string png = Path.Combine(root, "000000.png");
+            using (var bm = Png(300, 300, 40))
+                bm.Save(png, ImageFormat.Png);
+            Assert.Equal(40, new title_packer().GetSplitHeight(png));
         }
 
         // OutBigImg and WipeBlack's 加纯黑底: transparent pixels come out black, the rest stays;
