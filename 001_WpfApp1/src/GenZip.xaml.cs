@@ -312,6 +312,7 @@ namespace WpfApp1 {
 		}
 
 		private void DoWorkCalcPixBGW(object sender, DoWorkEventArgs args) {
+			errorStr = "";
 			Util.CheckDir(Path.Combine(inPath, ".garvovo"));
 			// The checkbox state was captured on the UI thread, because the worker cannot read WPF
 			// controls.
