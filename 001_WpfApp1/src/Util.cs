@@ -220,9 +220,9 @@ namespace WpfApp1
         /// <summary>Six-digit image name: 7 gives "000007".</summary>
         public static string formatImageName(int index) => string.Format("{0:D6}", index);
 
-        // The archives' 256-entry palette is not in the repo. In its place stands the standard
-        // 256-colour terminal palette, computed by its rule: 16 base colours, a 6x6x6 cube with
-        // the levels 0, 95, 135, 175, 215, 255, then 24 greys from 8 to 238 in steps of 10.
+        // The archives' 256-entry palette is not in the repo. In its place stands the 3-3-2 RGB
+        // palette, computed by its rule: an id's bits are RRRGGGBB, red and green take 8 levels
+        // (n * 255 / 7), blue 4 levels (n * 85), so its 256 colours are all different.
         // getPalletes and GetColortType both serve this one table.
         static int[,] palette;
 
@@ -233,24 +233,10 @@ namespace WpfApp1
             var p = new int[256, 4];
             for (int i = 0; i < 256; i++)
             {
-                int r, g, b;
-                if (i < 16)
-                {
-                    int level = i == 7 ? 192 : i < 9 ? 128 : 255, bits = i == 8 ? 7 : i;
-                    r = (bits & 1) * level; g = (bits >> 1 & 1) * level; b = (bits >> 2 & 1) * level;
-                }
-                else if (i < 232)
-                {
-                    int c = i - 16;
-                    r = CubeLevel(c / 36); g = CubeLevel(c / 6 % 6); b = CubeLevel(c % 6);
-                }
-                else r = g = b = 8 + (i - 232) * 10;
-                p[i, 1] = r; p[i, 2] = g; p[i, 3] = b;
+                p[i, 1] = (i >> 5) * 255 / 7; p[i, 2] = (i >> 2 & 7) * 255 / 7; p[i, 3] = (i & 3) * 85;
             }
             return palette = p;
         }
-
-        static int CubeLevel(int n) => n == 0 ? 0 : 55 + n * 40;
         #endregion
 
         #region text colours
@@ -263,7 +249,7 @@ namespace WpfApp1
             return dic;
         }
 
-        /// <summary>"#rrggbb" to colour id (as text); a colour listed twice keeps its lower id.</summary>
+        /// <summary>"#rrggbb" to colour id (as text), the reverse of GetColortType.</summary>
         public static Dictionary<string, string> GetColortToIdDir()
         {
             var dic = new Dictionary<string, string>();

@@ -191,8 +191,15 @@ namespace WpfApp1
         {
             using (Bitmap bm = new Bitmap(png))
             {
-                return (int)ImageLibraries.GetRectInfo(bm).Y;
+                return TransparentTop(bm);
             }
+        }
+
+        // A frame with no visible pixel has nothing to cut (GetRectInfo throws for it): 0 rows.
+        private static int TransparentTop(Bitmap bm)
+        {
+            try { return (int)ImageLibraries.GetRectInfo(bm).Y; }
+            catch (ArgumentException) { return 0; }
         }
 
         /// <summary>
@@ -207,7 +214,7 @@ namespace WpfApp1
             {
                 if (src.Width <= 260 && src.Height <= 260)
                     return;
-                int top = (int)ImageLibraries.GetRectInfo(src).Y;
+                int top = TransparentTop(src);
                 cut = new Bitmap(src.Width, src.Height - top);
                 using (Graphics g = Graphics.FromImage(cut))
                 {

@@ -4,6 +4,7 @@
 // not drawn.
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Markup;
 using ICSharpCode.AvalonEdit.Editing;
 
@@ -32,6 +33,14 @@ namespace ICSharpCode.AvalonEdit
         }
 
         public TextArea TextArea { get; }
+
+        // A TextBox marks every mouse-down as handled; the editor lets a right-button handler
+        // given in XAML (ShiftText's colour picker) run all the same.
+        public new event MouseButtonEventHandler MouseRightButtonDown
+        {
+            add { AddHandler(MouseRightButtonDownEvent, value, true); }
+            remove { RemoveHandler(MouseRightButtonDownEvent, value); }
+        }
     }
 }
 

@@ -127,15 +127,19 @@ namespace WpfApp1.Tests
             }
         }
 
-        // mapTools2d's count recommendation with 切割透明: the transparent rows above the picture.
+        // mapTools2d's count recommendation with 切割透明: the transparent rows above the picture;
+        // a frame with no visible pixel has none to cut.
         // (PackerTitle itself names a WPF MessageBox, so Mono cannot run it.)
         [Fact]
         public void GetSplitHeightCountsTransparentTopRows()
         {
-            string png = Path.Combine(root, "000000.png");
+            string png = Path.Combine(root, "000000.png"), empty = Path.Combine(root, "000001.png");
             using (var bm = Png(300, 300, 40))
                 bm.Save(png, ImageFormat.Png);
+            using (var bm = Png(300, 300, 300))
+                bm.Save(empty, ImageFormat.Png);
             Assert.Equal(40, new title_packer().GetSplitHeight(png));
+            Assert.Equal(0, new title_packer().GetSplitHeight(empty));
         }
 
         // OutBigImg and WipeBlack's 加纯黑底: transparent pixels come out black, the rest stays;

@@ -126,7 +126,7 @@ namespace WpfApp1.Tests
             {
                 w.Write(new byte[44]); w.Write(1); w.Write(256);
                 Le(w, 3, 2, -5, 7);
-                w.Write(new byte[] { 0, 9, 10, 12, 0, 15, 0, 1 });
+                w.Write(new byte[] { 0, 224, 28, 3, 0, 255, 0, 1 });
             }
             using (var w = new BinaryWriter(File.Create(Path.ChangeExtension(wil, "wix"))))
             {
@@ -135,9 +135,9 @@ namespace WpfApp1.Tests
             var lib = new Wil(wil);
             var info = lib.getImageInfo(0);
             Assert.Equal(new[] { 3, 2, -5, 7 }, new[] { info.getWidth(), info.getHeight(), info.getOffsetX(), info.getOffsetY() });
-            // Texture rows: top first, B,G,R, padded to 12 bytes. Palette 9 red, 10 green,
-            // 12 blue, 15 white, 1 maroon (the terminal palette).
-            Assert.Equal(new byte[] { 255, 255, 255, 0, 0, 0, 0, 0, 128, 0, 0, 0,
+            // Texture rows: top first, B,G,R, padded to 12 bytes. Palette 224 red, 28 green,
+            // 3 blue, 255 white, 1 dark blue (the 3-3-2 palette).
+            Assert.Equal(new byte[] { 255, 255, 255, 0, 0, 0, 85, 0, 0, 0, 0, 0,
                                       0, 0, 255, 0, 255, 0, 255, 0, 0, 0, 0, 0 }, lib.getTex(0).getRGBs());
         }
 
@@ -163,7 +163,7 @@ namespace WpfApp1.Tests
         public void Wzl_ReadsCompressedEightBitImage()
         {
             string wzl = Path.Combine(root, "t.wzl");
-            byte[] data = Ionic.Zlib.ZlibStream.CompressBuffer(new byte[] { 0, 9, 10, 12, 0, 15, 0, 1 });
+            byte[] data = Ionic.Zlib.ZlibStream.CompressBuffer(new byte[] { 0, 224, 28, 3, 0, 255, 0, 1 });
             using (var w = new BinaryWriter(File.Create(wzl)))
             {
                 w.Write(new byte[64]);
@@ -175,7 +175,7 @@ namespace WpfApp1.Tests
             }
             var lib = new Wzl(wzl);
             Assert.Equal(-5, lib.getImageInfo(0).getOffsetX());
-            Assert.Equal(new byte[] { 255, 255, 255, 0, 0, 0, 0, 0, 128, 0, 0, 0,
+            Assert.Equal(new byte[] { 255, 255, 255, 0, 0, 0, 85, 0, 0, 0, 0, 0,
                                       0, 0, 255, 0, 255, 0, 255, 0, 0, 0, 0, 0 }, lib.getTex(0).getRGBs());
         }
 
@@ -185,11 +185,11 @@ namespace WpfApp1.Tests
             var byId = Util.GetColortType();
             Assert.Equal(256, byId.Count);
             Assert.Equal("#000000", byId[0]);
-            Assert.Equal("#ff0000", byId[9]);
-            Assert.Equal("#5f87af", byId[16 + 36 * 1 + 6 * 2 + 3]);
-            Assert.Equal("#eeeeee", byId[255]);
-            Assert.Equal("9", Util.GetColortToIdDir()["#ff0000"]);
-            Assert.Equal("0", Util.GetColortToIdDir()["#000000"]);
+            Assert.Equal("#ff0000", byId[224]);
+            Assert.Equal("#6d91aa", byId[3 * 32 + 4 * 4 + 2]);
+            Assert.Equal("#ffffff", byId[255]);
+            var toId = Util.GetColortToIdDir();
+            for (int i = 0; i < 256; i++) Assert.Equal(i.ToString(), toId[byId[i]]);
         }
 
         // ShiftText writes its layers as "<text/FCOLOR=c#layer>" fragments, a backslash after
