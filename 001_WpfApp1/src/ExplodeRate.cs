@@ -158,7 +158,7 @@ namespace WpfApp1
             // followed by a line break.
             var tr1 = new TextRange(RTserch1.Document.ContentStart, RTserch1.Document.ContentEnd);
             var tr2 = new TextRange(RTserch2.Document.ContentStart, RTserch2.Document.ContentEnd);
-            if (string.IsNullOrEmpty(tr1.Text) || string.IsNullOrEmpty(tr2.Text))
+            if (string.IsNullOrEmpty(tr1.Text.TrimEnd('\r', '\n')) || string.IsNullOrEmpty(tr2.Text.TrimEnd('\r', '\n')))
             {
                 MessageBox.Show("请填写查找和替换内容", "提示");
                 return;
@@ -200,16 +200,17 @@ namespace WpfApp1
         {
             var tr1 = new TextRange(RTserch1.Document.ContentStart, RTserch1.Document.ContentEnd);
             var tr2 = new TextRange(RTserch2.Document.ContentStart, RTserch2.Document.ContentEnd);
-            if (string.IsNullOrEmpty(tr2.Text))
+            if (string.IsNullOrEmpty(tr2.Text.TrimEnd('\r', '\n')))
             {
                 MessageBox.Show("请填写增加内容", "提示");
                 return;
             }
 
-            var s1 = tr1.Text;
+            // An empty box still reads as its paragraph's line break.
+            var s1 = tr1.Text.TrimEnd('\r', '\n') == "" ? "" : tr1.Text;
             // The found text is kept and the new text is put right after it. If the find box is
             // empty, the new text is written before the whole file instead.
-            var s2 = tr1.Text + tr2.Text;
+            var s2 = s1 + tr2.Text;
             var list = name_list.ItemsSource as ObservableCollection<ExplodeShowInfo>;
             foreach (var item in list)
             {

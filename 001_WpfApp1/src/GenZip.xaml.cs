@@ -1493,9 +1493,9 @@ namespace WpfApp1 {
 
 		int CompareTime(EditShowInfo x, EditShowInfo y) {
 			if (isTimeSort) {
-				return x.time.CompareTo(y.time);
+				return DateTime.Parse(x.time).CompareTo(DateTime.Parse(y.time));
 			} else {
-				return y.time.CompareTo(x.time);
+				return DateTime.Parse(y.time).CompareTo(DateTime.Parse(x.time));
 			}
 		}
 

@@ -431,8 +431,8 @@ namespace WpfApp1
                 file_num = 0;
                 IEnumerable<string> tfds = Directory.GetFiles(outPath, "*.*", SearchOption.AllDirectories).Where(s => s.ToLower().EndsWith(".txt") || s.ToLower().EndsWith(".plist") || s.ToLower().EndsWith(".jpg") || s.ToLower().EndsWith(".lua") || s.ToLower().EndsWith(".json") || s.ToLower().EndsWith(".png"));
                 proMaxNum = tfds.Count();
-                var animDir = Path.Combine(inPath, "anim");
-                var sceneDir = Path.Combine(inPath, "scene");
+                var animDir = Path.Combine(outPath, "anim");
+                var sceneDir = Path.Combine(outPath, "scene");
                 //加密
                 Parallel.ForEach(tfds, new ParallelOptions
                 {

@@ -351,7 +351,7 @@ namespace WpfApp1
                                         break;
                                     }
                                     var editStr = str.Substring(strIndexOffset, str.Length - strIndexOffset - endIndex);
-                                    newShoeFontList.Add(new FontMes(strIndex, editStr, font.Color.ToString(), font.Layer, feed));
+                                    newShoeFontList.Add(new FontMes(strIndex, editStr, font.Color.ToString(), font.Layer, false));
                                     strIndexOffset = str.Length - endIndex;
                                 }
                             }
@@ -396,11 +396,14 @@ namespace WpfApp1
             MergeList();
         }
         /// <summary>
-        /// Sorted by row so each line's fragments sit together for the two passes below.
+        /// Sorted by row, keeping the order within a row, so each line's fragments sit together
+        /// for the two passes below.
         /// </summary>
         private void MergeList()
         {
-            showFontList.Sort((a, b) => { return a.Row - b.Row; });
+            var byRow = showFontList.OrderBy(a => a.Row).ToList();
+            showFontList.Clear();
+            showFontList.AddRange(byRow);
             for (int i = 0; i < showFontList.Count; i++)
             {
                 // First pass: a fragment that does not end a line is dropped when empty. An empty

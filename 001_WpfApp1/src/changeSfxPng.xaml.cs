@@ -150,7 +150,7 @@ namespace WpfApp1
 
         private void MainLoad(object sender, RoutedEventArgs e)
         {
-            textBox1.Text = Util.GetFolderPath(FolderName, "input", "generalDev", "\\anim");
+            textBox1.Text = Util.GetFolderPath(FolderName, "input", "generalDev");
             textBox2.Text = Util.GetFolderPath(FolderName, "outpath");
             textBox4.Text = Util.GetFolderPath(FolderName, "input4");
             UILoaded();

@@ -336,7 +336,7 @@ namespace WpfApp1
 
             List<AttInfo> attList = new List<AttInfo>();
             TextRange textRange = new TextRange(RTBoutput.Document.ContentStart, RTBoutput.Document.ContentEnd);
-            string strText = textRange.Text;
+            string strText = textRange.Text.TrimEnd('\r', '\n');
             if (!strText.Contains("#"))
             {
                 return attList;

@@ -310,8 +310,9 @@ namespace WpfApp1
 						process.WaitForExit();
 						process.Close();
 
-						// A missing encoder result skips this file.
-						if (!File.Exists(outPng2))
+						// A missing encoder result, or the flattened PNG the encoder left as it was,
+						// skips this file.
+						if (!File.Exists(outPng2) || !Util.isEtcFile(outPng2))
 						{
 							continue;
 						}

@@ -43,7 +43,7 @@ namespace WpfApp1
 
         String nowSelName;
         Dictionary<String, FindPngInfo> plistDir;
-        Dictionary<String, FindPngInfo> effectDir;
+        Dictionary<String, FindPngInfo> effectDir = new Dictionary<String, FindPngInfo>();
         private System.Windows.Forms.Timer _timerGetTime2;
         /// <summary>
         /// myBrush1 matches the buttons' background in XAML; myBrush2 marks the selected category.
