@@ -198,8 +198,14 @@ namespace WpfApp1
         // A frame with no visible pixel has nothing to cut (GetRectInfo throws for it): 0 rows.
         private static int TransparentTop(Bitmap bm)
         {
-            try { return (int)ImageLibraries.GetRectInfo(bm).Y; }
-            catch (ArgumentException) { return 0; }
+            try
+            {
+                return (int)ImageLibraries.GetRectInfo(bm).Y;
+            }
+            catch (ArgumentException)
+            {
+                return 0;
+            }
         }
 
         /// <summary>
