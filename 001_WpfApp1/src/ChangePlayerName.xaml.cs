@@ -136,6 +136,11 @@ namespace WpfApp1
         {
             SetProcedureState(false);
             bgWorker.CancelAsync();
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "消息");
+                return;
+            }
                 MessageBox.Show("运行成功", "消息");
         }
 
