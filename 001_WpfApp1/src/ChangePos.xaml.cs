@@ -150,7 +150,7 @@ namespace WpfApp1
                 int x;
                 int y;
                 // Files whose first two lines are not integers are skipped without a message.
-                if (int.TryParse(temArr[0], out x) && int.TryParse(temArr[1], out y))
+                if (temArr.Length >= 2 && int.TryParse(temArr[0], out x) && int.TryParse(temArr[1], out y))
                 {
                     // A fixed shift is added to every entry: 0x4e is 78 and 0x74 is 116, so a file
                     // holding -30 and -100 is stored as 48 and 16.
