@@ -262,12 +262,23 @@ namespace WpfApp1
 			// Header: two loop counts, 24 skipped bytes, then 24 bytes whose first byte picks the
 			// cell size. A cell is 12 bytes by default, 14 for format 2 and 36 for format 6.
 			BinaryReader binaryReader = new BinaryReader(new FileStream(mapPath, FileMode.Open));
-			ushort num = binaryReader.ReadUInt16();
-			ushort num2 = binaryReader.ReadUInt16();
-			binaryReader.ReadBytes(16);
-			binaryReader.ReadBytes(8);
-			byte[] bytes = binaryReader.ReadBytes(24);
-			int num3 = Encoding.ASCII.GetChars(bytes)[0];
+			ushort num;
+			ushort num2;
+			int num3;
+			try
+			{
+				num = binaryReader.ReadUInt16();
+				num2 = binaryReader.ReadUInt16();
+				binaryReader.ReadBytes(16);
+				binaryReader.ReadBytes(8);
+				byte[] bytes = binaryReader.ReadBytes(24);
+				num3 = Encoding.ASCII.GetChars(bytes)[0];
+			}
+			catch (Exception)
+			{
+				binaryReader.Close();
+				return;
+			}
 			for (int i = 0; i < (int)num; i++)
 			{
 				for (int j = 0; j < (int)num2; j++)
