@@ -217,6 +217,11 @@ namespace WpfApp1
 		{
 			this.SetProcedureState(false);
 			this.bgWorker.CancelAsync();
+			if (args.Error != null)
+			{
+				MessageBox.Show(string.Format("运行失败：{0}", args.Error.Message), "消息");
+				return;
+			}
 			MessageBox.Show("运行成功", "消息");
 		}
 
@@ -379,7 +384,7 @@ namespace WpfApp1
 				int x;
 				int y;
 				Point point;
-				if (int.TryParse(array[0], out x) && int.TryParse(array[1], out y) && !dictionary.TryGetValue(fileNameWithoutExtension, out point))
+				if (array.Length > 1 && int.TryParse(array[0], out x) && int.TryParse(array[1], out y) && !dictionary.TryGetValue(fileNameWithoutExtension, out point))
 				{
 					dictionary.Add(fileNameWithoutExtension, new Point(x, y));
 				}
