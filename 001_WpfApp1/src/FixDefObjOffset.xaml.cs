@@ -218,6 +218,11 @@ namespace WpfApp1
         {
             this.SetProcedureState(false);
             this.bgWorker.CancelAsync();
+            if (args.Error != null)
+            {
+                this.ShowMessageLable(args.Error.Message);
+                return;
+            }
             this.ShowMessageLable("修改完成");
         }
         //工作开始
