@@ -321,6 +321,12 @@ namespace WpfApp1
             // Each export starts a fresh report, so entries from an earlier run are dropped.
             tooBigDic = new Dictionary<string, ObjJsonData>();
 
+            if (!Directory.Exists(Path.Combine(inPath, "map")))
+            {
+                MessageBox.Show("找不到map文件夹！", "提示");
+                return;
+            }
+
             // The map folder is searched recursively, and the .map extension is matched
             // case-insensitively.
             FileInfo[] dirInfo = new DirectoryInfo(Path.Combine(inPath, "map")).GetFiles("*.*", SearchOption.AllDirectories);
@@ -358,13 +364,13 @@ namespace WpfApp1
         private void LoadMap(string mapPath)
         {
             BinaryReader reader = new BinaryReader(new System.IO.FileStream(mapPath, FileMode.Open));
-            reader.ReadBytes(20);
-            ushort mapLabelCount = reader.ReadUInt16();
-            ushort w = reader.ReadUInt16();
-            ushort h = reader.ReadUInt16();
-            reader.ReadBytes(2);
             try
             {
+                reader.ReadBytes(20);
+                ushort mapLabelCount = reader.ReadUInt16();
+                ushort w = reader.ReadUInt16();
+                ushort h = reader.ReadUInt16();
+                reader.ReadBytes(2);
                 // These records are read only to move the stream to the cell records. An odd size
                 // rounds up: 5 gives indices 0, 2 and 4.
                 for (int y = 0; y < w; y += 2)
