@@ -160,7 +160,9 @@ namespace WpfApp1
         private void MainDrop(object sender, DragEventArgs e)
         {
             // Only the first dropped item is used.
-            string fPath = ((System.Array)e.Data.GetData(DataFormats.FileDrop)).GetValue(0).ToString();
+            System.Array dropped = e.Data.GetData(DataFormats.FileDrop) as System.Array;
+            if (dropped == null) return;
+            string fPath = dropped.GetValue(0).ToString();
             if (Directory.Exists(fPath))
             {
                 textBox1.Text = fPath;
