@@ -125,10 +125,10 @@ namespace WpfApp1
             foreach (string ds in devlopPath)
             {
                 string _dpath = Path.Combine(devPath, ds);
-                // This is a substring match on devPath joined with each name, so every entry below
-                // these folders matches as well. Such entries are always in the first package,
-                // cannot be toggled, and never read the resource maps.
-                if (path.Contains(_dpath))
+                // This matches devPath joined with each name and every entry below these folders.
+                // Such entries are always in the first package, cannot be toggled, and never read
+                // the resource maps.
+                if (path == _dpath || path.StartsWith(_dpath + Path.DirectorySeparatorChar, StringComparison.Ordinal))
                 {
                     isResPak = true;
                     isEnabel = false;
@@ -362,7 +362,8 @@ namespace WpfApp1
 
             foreach (string dir in childDir)
             {
-                if (dirConfig.TryGetValue(dir, out bool? _bool1) == true && _bool1 == false)
+                bool? _bool1 = dirConfig.TryGetValue(dir, out bool? _v1) ? _v1 : true;
+                if (_bool1 == false)
                 {
                     selCount++;
                 }
@@ -378,7 +379,8 @@ namespace WpfApp1
             string[] childFile = Directory.GetFiles(parentDir, "*.*", SearchOption.TopDirectoryOnly);
             foreach (string file in childFile)
             {
-                if (fileConfig.TryGetValue(file, out bool? _bool) == true && _bool == false)
+                bool? _bool = fileConfig.TryGetValue(file, out bool? _v2) ? _v2 : true;
+                if (_bool == false)
                 {
                     selCount++;
                 }
@@ -400,9 +402,9 @@ namespace WpfApp1
                 return true;
             }
 
-            // A child missing from its map also leaves the out value null. So when no child is
-            // false, one absent or partly checked child makes the folder partly checked: selCount
-            // becomes -1, which matches neither 0 nor the child count.
+            // A child missing from its map counts as checked. When no child is false, one partly
+            // checked child makes the folder partly checked: selCount becomes -1, which matches
+            // neither 0 nor the child count.
             if (selCount == 0 && isNull == true)
             {
                 selCount = -1;
@@ -564,7 +566,7 @@ namespace WpfApp1
 
         /// <summary>
         /// Same rules as GetIsSel against the resource maps, except that an empty folder gives
-        /// false.
+        /// false and a child missing from its map counts as false.
         /// </summary>
         public bool? GetIsRes(string parentDir)
         {
@@ -573,7 +575,8 @@ namespace WpfApp1
             string[] childDir = Directory.GetDirectories(parentDir, "*.*", SearchOption.TopDirectoryOnly);
             foreach (string dir in childDir)
             {
-                if (resDirConfig.TryGetValue(dir, out bool? _bool1) == true && _bool1 == false)
+                bool? _bool1 = resDirConfig.TryGetValue(dir, out bool? _v1) ? _v1 : false;
+                if (_bool1 == false)
                 {
                     selCount++;
                 }
@@ -589,7 +592,8 @@ namespace WpfApp1
             string[] childFile = Directory.GetFiles(parentDir, "*.*", SearchOption.TopDirectoryOnly);
             foreach (string file in childFile)
             {
-                if (resFileConfig.TryGetValue(file, out bool? _bool) == true && _bool == false)
+                bool? _bool = resFileConfig.TryGetValue(file, out bool? _v2) ? _v2 : false;
+                if (_bool == false)
                 {
                     selCount++;
                 }
