@@ -68,14 +68,15 @@ namespace WpfApp1
 			this.resFileConfig = _resFileConfig;
 			this.devPath = _devPath;
 
-			string pat1 = Path.Combine(devPath, "scene");
-			string pat2 = Path.Combine(devPath, "mp3");
-			string pat3 = Path.Combine(devPath, "anim");
+			string pat1 = Path.Combine(devPath, "scene") + Path.DirectorySeparatorChar;
+			string pat2 = Path.Combine(devPath, "mp3") + Path.DirectorySeparatorChar;
+			string pat3 = Path.Combine(devPath, "anim") + Path.DirectorySeparatorChar;
+			string spath = path + Path.DirectorySeparatorChar;
 
 
 			// This is a substring test, so these folder names match at any depth. Rows outside
 			// them are always packed and updated, and cannot be toggled.
-			if (path.Contains(pat1) || path.Contains(pat2) || path.Contains(pat3))
+			if (spath.Contains(pat1) || spath.Contains(pat2) || spath.Contains(pat3))
 			{
 				this.isResPak = false;
 				this.isEnabel = true;
