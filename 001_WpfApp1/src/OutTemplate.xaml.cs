@@ -155,6 +155,11 @@ namespace WpfApp1
         private void worker1Completed(object sender, RunWorkerCompletedEventArgs args)
         {
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.Message, "错误");
+                return;
+            }
             MessageBox.Show("导出完成", "成功");
         }
 
