@@ -98,7 +98,7 @@ namespace WpfApp1
                 fs.Close();
                 try
                 {
-                    dic = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, int>>>(text);
+                    dic = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, int>>>(text) ?? new Dictionary<string, Dictionary<string, int>>();
                 } catch(Exception ex)
                 {
                     dic = new Dictionary<string, Dictionary<string, int>>();
