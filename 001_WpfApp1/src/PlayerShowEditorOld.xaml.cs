@@ -98,10 +98,28 @@ namespace WpfApp1
         {
             // Only the first dropped file is used, and it must be a format System.Drawing.Bitmap
             // can open.
-            file_path = ((System.Array)e.Data.GetData(System.Windows.DataFormats.FileDrop)).GetValue(0).ToString();
-            Console.WriteLine("fileName ==== " + file_path);
-            Bitmap box_img = new System.Drawing.Bitmap(file_path, false);
-            image_open.Source = BitmapToBitmapImage(box_img);
+            System.Array files = e.Data.GetData(System.Windows.DataFormats.FileDrop) as System.Array;
+            if (files == null || files.Length == 0)
+            {
+                return;
+            }
+            string dropped_path = files.GetValue(0).ToString();
+            Console.WriteLine("fileName ==== " + dropped_path);
+            System.Windows.Media.Imaging.BitmapImage source;
+            try
+            {
+                using (Bitmap box_img = new System.Drawing.Bitmap(dropped_path, false))
+                {
+                    source = BitmapToBitmapImage(box_img);
+                }
+            }
+            catch (Exception)
+            {
+                System.Windows.MessageBox.Show("请放入图片！");
+                return;
+            }
+            file_path = dropped_path;
+            image_open.Source = source;
             textblock.Text = "文件位置： "+file_path;
             // If the offset file has no entry for this image, tlt and image_pos keep the previous
             // offset.
