@@ -186,9 +186,11 @@ namespace WpfApp1
                         int index = perStr.IndexOf(':');
                         if (index == -1)
                         {
-                            // A piece without ':' ends the read. The list keeps its previous rows,
-                            // but RTPreview2 has already been cleared.
-                            return;
+                            // A piece without ':' has no text of its own.
+                            SuitTextInfo stiNoText = new SuitTextInfo(colorDic, perStr, items.Count);
+                            stiNoText.aloneStr = "";
+                            items.Add(stiNoText);
+                            continue;
                         }
                         string subPerStr = perStr.Substring(0, index);
                         string subPerStrXaml = perStr.Substring(index + 1, perStr.Length - index - 1);
@@ -435,11 +437,15 @@ namespace WpfApp1
             int index = 0;
             foreach (Block temp in RTPreview2.Document.Blocks)
             {
-                // Every block must be a Paragraph, and every inline a Run with a SolidColorBrush
-                // foreground.
-                foreach (System.Windows.Documents.Inline temp0 in (temp as Paragraph).Inlines)
+                // Only Paragraph blocks and Run inlines are written, and each Run needs a
+                // SolidColorBrush foreground.
+                foreach (System.Windows.Documents.Inline temp0 in (temp as Paragraph)?.Inlines ?? (IEnumerable<System.Windows.Documents.Inline>)new System.Windows.Documents.Inline[0])
                 {
                     tempRun = temp0 as System.Windows.Documents.Run;
+                    if (tempRun == null)
+                    {
+                        continue;
+                    }
                     var colorBrushh = tempRun.Foreground;
                     // A colour not found in the palette is written as id 255.
                     string color = "255";
