@@ -173,6 +173,8 @@ namespace WpfApp1
             }
             catch (Exception)
             {
+                MessageBox.Show(nowXlsPath + " 被占用", "错误");
+                return;
             }
 
             // Selection is checked after the sheet is read, so a save with nothing selected still
@@ -200,6 +202,7 @@ namespace WpfApp1
 
             if (string.IsNullOrWhiteSpace(RTBoutput.Text))
             {
+                RTPreview0.Document.Blocks.Clear();
                 return;
             }
             var sourceStr = RTBoutput.Text;
@@ -278,9 +281,13 @@ namespace WpfApp1
                 string tempCodeKey = "";
                 string tempStr = "";
                 // Every block must be a Paragraph and every inline a Run, as the casts assume.
-                foreach (Inline inLin in (b as Paragraph).Inlines)
+                foreach (Inline inLin in (b as Paragraph)?.Inlines ?? Enumerable.Empty<Inline>())
                 {
                     Run run = inLin as Run;
+                    if (run == null)
+                    {
+                        continue;
+                    }
                     var brush = run.Foreground;
                     var id = "255";
                     var colorHex = BrushToHex(brush);
