@@ -1,6 +1,7 @@
 using ICSharpCode.SharpZipLib.Zip;
 using log4net;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
@@ -29,6 +30,10 @@ namespace WpfApp1
         /// Guards ReceiveMes, which parallel workers append to.
         /// </summary>
         private readonly object receiveMesLock = new object();
+        /// <summary>
+        /// Ids of helper processes started by this window and not yet seen to exit.
+        /// </summary>
+        private readonly HashSet<int> startedIds = new HashSet<int>();
 
         private string errorStr;
         private string inPath;
@@ -111,8 +116,18 @@ namespace WpfApp1
             this.isCbOffset = this.cbOffset.IsChecked;
             // Counted here only to set the bar's maximum. DoWork scans again. The ".plist" match
             // is case-sensitive.
-            var pngList = Directory.GetFiles(inPath, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".plist"));
-            var len = pngList.Count();
+            int len;
+            try
+            {
+                var pngList = Directory.GetFiles(inPath, "*.*", SearchOption.AllDirectories).Where(s => s.EndsWith(".plist"));
+                len = pngList.Count();
+            }
+            catch (Exception ex)
+            {
+                SetProcedureState(false);
+                System.Windows.MessageBox.Show(ex.Message, "错误");
+                return;
+            }
             // With zero plists no progress is reported, so ProgressChanged never divides by a zero
             // Maximum.
             progressBar1.Maximum = len;
@@ -186,6 +201,10 @@ namespace WpfApp1
                             m_Process.StartInfo.UseShellExecute = false;
                             m_Process.StartInfo.RedirectStandardOutput = true;
                             m_Process.Start();
+                            lock (startedIds)
+                            {
+                                startedIds.Add(m_Process.Id);
+                            }
                             // Output is read to the end before WaitForExit, so a full output pipe
                             // cannot stall the child.
                             var aa = m_Process.StandardOutput.ReadToEnd();//获取cmd窗口的输出信息  
@@ -202,6 +221,10 @@ namespace WpfApp1
                                 }
                             }
                             m_Process.WaitForExit();//等待程序执行完退出进程  
+                            lock (startedIds)
+                            {
+                                startedIds.Remove(m_Process.Id);
+                            }
                             m_Process.Close();
                         } else
                         {
@@ -221,22 +244,44 @@ namespace WpfApp1
         private void RunWorkerCompleted_Handler(object sender, RunWorkerCompletedEventArgs args)
         {
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                errorStr = args.Error.Message;
+            }
             bgWorker.CancelAsync();
             //结束进程
 
             Process[] myproc = Process.GetProcesses();
-            // Kills every running process named cmd or CallPython, including ones this window did
-            // not start.
-            for (int i = 1; i <= (myproc.Length - 1); i++)
+            // Kills running processes named cmd or CallPython that this window started.
+            for (int i = 0; i <= (myproc.Length - 1); i++)
             {
-                if (myproc[i].ProcessName == "cmd")
+                bool started;
+                lock (startedIds)
                 {
-                    myproc[i].Kill();
+                    started = startedIds.Contains(myproc[i].Id);
                 }
-                if (myproc[i].ProcessName == "CallPython")
+                if (!started)
                 {
-                    myproc[i].Kill();
+                    continue;
                 }
+                try
+                {
+                    if (myproc[i].ProcessName == "cmd")
+                    {
+                        myproc[i].Kill();
+                    }
+                    if (myproc[i].ProcessName == "CallPython")
+                    {
+                        myproc[i].Kill();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+            lock (startedIds)
+            {
+                startedIds.Clear();
             }
 
             if (!string.IsNullOrEmpty(errorStr))
