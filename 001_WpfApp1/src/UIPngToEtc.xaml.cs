@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -32,6 +33,7 @@ namespace WpfApp1
         /// </summary>
         private List<string> filelist = new List<string>();
         private string errorStr;
+        private readonly ConcurrentDictionary<int, Process> runningTools = new ConcurrentDictionary<int, Process>();
 
         public UIPngToEtc()
         {
@@ -260,6 +262,8 @@ namespace WpfApp1
                 };
 
                 tmp.Start();
+                runningTools[tmp.Id] = tmp;
+                var outTask = tmp.StandardOutput.ReadToEndAsync();
                 // Any text on stderr marks the file as failed. The exit code is not consulted.
                 string errString = tmp.StandardError.ReadToEnd();
                 Console.WriteLine("errString" + errString);
@@ -269,9 +273,11 @@ namespace WpfApp1
                     errorPngName = errorPngName + file + "\n";
                 }
 
-                string strOuput = tmp.StandardOutput.ReadToEnd();
+                string strOuput = outTask.Result;
                 Console.WriteLine("strOuput:" + strOuput);
                 tmp.WaitForExit();
+                Process removed;
+                runningTools.TryRemove(tmp.Id, out removed);
                 tmp.Close();
                 // The count carries over into the second pass, which reports fileCount+1 through
                 // 2*fileCount.
@@ -309,6 +315,7 @@ namespace WpfApp1
                 };
 
                 tmp2.Start();
+                runningTools[tmp2.Id] = tmp2;
                 string errString = tmp2.StandardError.ReadToEnd();
                 Console.WriteLine("errString" + errString);
                 if (!string.IsNullOrEmpty(errString))
@@ -319,6 +326,8 @@ namespace WpfApp1
                 string strOuput = tmp2.StandardOutput.ReadToEnd();
                 Console.WriteLine("strOuput:" + strOuput);
                 tmp2.WaitForExit();
+                Process removed;
+                runningTools.TryRemove(tmp2.Id, out removed);
                 tmp2.Close();
                 file_num++;
                 worker.ReportProgress(file_num);
@@ -332,11 +341,12 @@ namespace WpfApp1
             Process[] processes = Process.GetProcesses();
             for (int i = 1; i <= processes.Length - 1; i++)
             {
-                if (processes[i].ProcessName == "cmd" || (processes[i].ProcessName == "pngquant"))
+                if (runningTools.ContainsKey(processes[i].Id))
                 {
                     processes[i].Kill();
                 }
             }
+            runningTools.Clear();
             //删除临时文件目录
             if (Directory.Exists(outPath2))
             {
@@ -344,8 +354,12 @@ namespace WpfApp1
                 // output.
                 Directory.Delete(outPath2, true);
             }
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "消息");
+            }
             // Either pass can set errorStr, but the listed names come only from the first pass.
-            if (!string.IsNullOrEmpty(errorStr))
+            else if (!string.IsNullOrEmpty(errorStr))
             {
                 MessageBox.Show("部分图片已加密或不是地图资源 无法压缩 可忽略\n" + errorPngName, "消息");
             }
@@ -475,7 +489,18 @@ namespace WpfApp1
                     processes[i].Kill();
                 }
             }
-            MessageBox.Show("运行成功", "消息");
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "消息");
+            }
+            else if (!string.IsNullOrEmpty(errorStr))
+            {
+                MessageBox.Show(errorStr, "消息");
+            }
+            else
+            {
+                MessageBox.Show("运行成功", "消息");
+            }
         }
         /// <summary>
         /// Runs synchronously on the UI thread. Only the copies in the output folder are encrypted,
