@@ -57,9 +57,9 @@ namespace WpfApp1.Ui
                     continue;
                 }
                 string moveString = itemstr;
-                // Takes the first token after "[" as the map name, but only when another token
-                // follows before "]". For example, "[0 Town]" registers "0".
-                var m0 = new Regex(@"\[([^ \t]*)[ |\t]*[^ \t]+\]", RegexOptions.IgnoreCase).Match(itemstr);
+                // Takes the first token after "[" as the map name; one more token may follow
+                // before "]". For example, "[0 Town]" registers "0".
+                var m0 = new Regex(@"\[([^ \t\]]*)[ |\t]*[^ \t]*\]", RegexOptions.IgnoreCase).Match(itemstr);
                 var mapName = m0.Groups[1].Value.ToLower();
                 // A "|" list such as "[halfmoon|halfmoon1|FermainDun]" registers each name
                 // separately.
