@@ -32,11 +32,15 @@ namespace WpfApp1.Ui
             useMapPath = mapPath;
             this.xmlPath = Path.Combine(inPath, "Data");
             SaveTxtChangeDic();
-            SetMapInfo();
+            var mapInfoResult = SetMapInfo();
             ChangeTxtName();
             ChangeAllTxt();
             SaveAllJson();
 
+            if (!string.IsNullOrEmpty(mapInfoResult))
+            {
+                return mapInfoResult;
+            }
             return "修改成功！";
         }
 
