@@ -76,10 +76,8 @@ namespace WpfApp1.Ui
             // output can differ between machines or runs.
             foreach (string f in allfile)
             {
-                // The name keeps its on-disk case and extension. The dictionary uses the default
-                // case-sensitive comparer, and every entry in InitMapList is lower case. So
-                // "0.map" is treated as official, but "0.MAP" passes the extension check above and
-                // is still reported as unofficial.
+                // The name keeps its on-disk case and extension. The dictionary compares names
+                // without regard to case, so "0.map" and "0.MAP" are both treated as official.
                 string mapName = Path.GetFileName(f);
                 bool isOfficial = false;
                 // Only whether the key is present decides. A name is written when it has no entry;
@@ -120,7 +118,7 @@ namespace WpfApp1.Ui
         {
             // A fresh dictionary on every call is what lets executeXml run more than once. Adding
             // these keys again to the old dictionary would throw on the first Add.
-            mapOfficialList = new Dictionary<string, bool>();
+            mapOfficialList = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
             // Dictionary.Add throws ArgumentException on a key that is already present. Each name
             // may therefore appear only once in this list. A repeated name makes every export fail
             // before the Map folder is even read.
@@ -233,8 +231,8 @@ namespace WpfApp1.Ui
             mapOfficialList.Add("01142.map", true);
             mapOfficialList.Add("01152.map", true);
             mapOfficialList.Add("10123.map", true);
-            // Names must be written in lower case to match on-disk files named in lower case. A
-            // mixed-case entry such as "Alx.map" would match only a file with exactly that casing.
+            // Names are written in lower case here, but matching ignores case, so "alx.map" also
+            // matches a file named "Alx.map" or "ALX.MAP".
             mapOfficialList.Add("alx.map", true);
             mapOfficialList.Add("b010.map", true);
             mapOfficialList.Add("b011.map", true);
