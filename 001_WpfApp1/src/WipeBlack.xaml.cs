@@ -462,7 +462,7 @@ namespace WpfApp1
             var txtPath = Path.Combine(new string[] { outOffsetPath + fileName });
             // Same text for every file, e.g. maxWidth 66 and maxHeight 40 give "-33\r\n-20".
             var txtWriter = string.Format("-{0}\r\n-{1}", maxWidth / 2, maxHeight / 2);
-            FileStream fs1 = new FileStream(txtPath, FileMode.OpenOrCreate);
+            FileStream fs1 = new FileStream(txtPath, FileMode.Create);
             StreamWriter sw = new StreamWriter(fs1);
             sw.WriteLine(txtWriter);
             sw.Close();
@@ -556,6 +556,11 @@ namespace WpfApp1
         private void SizeWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
         {
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                System.Windows.MessageBox.Show(args.Error.Message, "错误");
+                return;
+            }
             System.Windows.MessageBox.Show("导出完成");
 
         }
@@ -646,7 +651,7 @@ namespace WpfApp1
                                 ResPre += exreoffset_x.ToString() + "\r\n";
                             }
 
-                            FileStream fs1 = new FileStream(outTipPath, FileMode.OpenOrCreate);
+                            FileStream fs1 = new FileStream(outTipPath, FileMode.Create);
                             StreamWriter sw = new StreamWriter(fs1);
                             sw.WriteLine(ResPre);
                             sw.Close();
