@@ -472,11 +472,14 @@ namespace WpfApp1
                     }
                 };
                 process.Start();
+                process.StandardInput.Close();
+                var errorTask = process.StandardError.ReadToEndAsync();
                 // Standard output is read to the end before WaitForExit, so the child cannot block
                 // on a full output pipe.
                 var output = process.StandardOutput.ReadToEnd();
                 Console.WriteLine("strOuput:" + output);
                 process.WaitForExit();
+                Console.WriteLine("strError:" + errorTask.Result);
                 process.Close();
             }
 
@@ -491,6 +494,7 @@ namespace WpfApp1
                 for (var i = 0; i <= excel.LastRowNum; i++)
                 {
                     var row = excel.GetRow(i);
+                    if (row == null || row.GetCell(0) == null) continue;
                     var cell_1 = row.GetCell(0).ToString();
                     // Rows whose first cell contains ";;" or "//" are treated as comment rows.
                     if (cell_1.Contains(";;")) continue;
@@ -685,6 +689,11 @@ namespace WpfApp1
         private void RunWorkerCompleted_Handler(object sender, RunWorkerCompletedEventArgs args)
         {
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show("打包失败：" + args.Error.Message, "错误");
+                return;
+            }
             MessageBox.Show("打包完成", "成功");
         }
 
