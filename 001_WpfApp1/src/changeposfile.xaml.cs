@@ -74,14 +74,24 @@ namespace WpfApp1
             inPath = textBox1.Text;
             // The path is lowercased for the test, so ".TXT" files count too. Every subfolder is
             // searched.
-            var files = Directory.GetFiles(inPath, "*.*", SearchOption.AllDirectories)
+            string[] found;
+            try
+            {
+                found = Directory.GetFiles(inPath, "*.*", SearchOption.AllDirectories);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+                return;
+            }
+            var files = found
                 .Where(s => s.ToLower().EndsWith(".txt"));
             foreach(string txtPath in files)
             {
                 // The whole file is read before FileMode.Create truncates it, so the same path is
-                // rewritten in place. Only CRLF splits lines, and blank lines are dropped, so s[0]
-                // below never sees an empty string. An LF-only file arrives as a single line.
-                string[] allLines = File.ReadAllText(txtPath, Encoding.Default).Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                // rewritten in place. CRLF or LF splits lines, and blank lines are dropped, so s[0]
+                // below never sees an empty string.
+                string[] allLines = File.ReadAllText(txtPath, Encoding.Default).Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                 using (FileStream fs = new FileStream(txtPath, FileMode.Create))
                 {
                     // Using Encoding.Default for both reading and writing keeps the system code
