@@ -102,6 +102,11 @@ namespace WpfApp1
                 MessageBox.Show("请选择文件！");
                 return;
             }
+            if (!Directory.Exists(textBox1.Text))
+            {
+                MessageBox.Show("请选择文件！");
+                return;
+            }
             SetProcedureState(true);
             SaveVersions();
             // If the action table is missing, InitConfig only warns and leaves the tables empty.
@@ -373,7 +378,7 @@ namespace WpfApp1
                 string newPlistPath = Path.Combine(dirPath, newName + ".plist");
                 // An existing target plist stops this copy altogether. The png beside a new plist
                 // is copied with overwrite.
-                if (File.Exists(newPlistPath))
+                if (File.Exists(newPlistPath) || !File.Exists(plistPath))
                 {
                     return;
                 }
@@ -563,6 +568,11 @@ namespace WpfApp1
         private void RunWorkerCompleted_Handler(object sender, RunWorkerCompletedEventArgs args)
         {
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.Message, "错误");
+                return;
+            }
             MessageBox.Show("修改完成!", "成功");
         }
         private void BtnCommandClicked2(object sender, RoutedEventArgs e)
