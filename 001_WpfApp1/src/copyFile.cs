@@ -241,6 +241,7 @@ namespace WpfApp1
                                                 stepmp_h = img2.Width;
                                                 stepmp_v = img2.Height;
                                             }
+                                            img2.Dispose();
                                         }
 
                                         targetPath = dif_path_list[dif_cutV];
