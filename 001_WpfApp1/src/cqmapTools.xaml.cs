@@ -307,6 +307,11 @@ namespace WpfApp1 {
     /// count of finished packs.
     /// </summary>
     private void RunTjCompleted_Handler(Object sender, RunWorkerCompletedEventArgs args) {
+      if (args.Error != null) {
+        MessageBox.Show(args.Error.Message, "错误");
+        SetProcedureState(false);
+        return;
+      }
       progressBar.Maximum = allPackDic.Count();
       //启动异步线程
       if (!bgWorker.IsBusy) {
@@ -483,7 +488,10 @@ namespace WpfApp1 {
         );
     }
     private void RunWorkerCompleted_Handler(Object sender,RunWorkerCompletedEventArgs args) {
-      if (args.Cancelled) {
+      if (args.Error != null) {
+        MessageBox.Show(args.Error.Message, "错误");
+        SetProcedureState(false);
+      } else if (args.Cancelled) {
         MessageBox.Show("后台任务已经被取消。","消息");
       } else if (exIndex >= exList.Count-1) {
         WriteJson();
