@@ -113,6 +113,7 @@ namespace WpfApp1
 
             inPath = textBox1.Text;
             outPath = textBox2.Text;
+            errorStr = null;
 
             // Text that does not parse leaves tjCount at 0, and 0 or a negative value makes each
             // folder's split count be calculated automatically.
@@ -202,7 +203,16 @@ namespace WpfApp1
                 int result = 500;
                 foreach (var i in filesList)
                 {
-                    using (System.Drawing.Image img = System.Drawing.Image.FromFile(i))
+                    System.Drawing.Image img;
+                    try
+                    {
+                        img = System.Drawing.Image.FromFile(i);
+                    }
+                    catch (Exception)
+                    {
+                        continue;
+                    }
+                    using (img)
                     {
                         try
                         {
@@ -293,8 +303,8 @@ namespace WpfApp1
             // under outPath, including ones already there from earlier runs.
             SplitAllPng();
 
-            // The bucket folders are removed only after all packing and post-processing has
-            // finished.
+            // The last folder's bucket folders are removed only after all packing and
+            // post-processing has finished.
             string tempDir = Path.Combine(outPath, "__temp__");
             if (Directory.Exists(tempDir))
             {
@@ -382,6 +392,7 @@ namespace WpfApp1
                 exep.StartInfo.RedirectStandardOutput = true;//由调用程序获取输出信息
                 exep.StartInfo.RedirectStandardError = true;//重定向标准错误输出
                 exep.Start();//启动程序
+                exep.BeginErrorReadLine();
                 // Standard output is read to the end before WaitForExit, so the helper cannot
                 // block on a full redirected pipe while this thread waits for it to exit.
                 string resultString = exep.StandardOutput.ReadToEnd();
