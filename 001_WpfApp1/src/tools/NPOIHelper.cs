@@ -122,6 +122,7 @@ namespace WpfApp1.tools
                 //写入失败，则恢复缓存
                 if (!string.IsNullOrEmpty(cacheFile))
                     System.IO.File.Copy(cacheFile, fileName, true);
+                throw;
             }
         }
 
