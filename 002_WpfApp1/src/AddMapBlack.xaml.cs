@@ -75,7 +75,15 @@ namespace WpfApp1
                 System.Windows.MessageBox.Show("没有地图文件！");
                 return;
             }
-            ChangeMapHead();
+            try
+            {
+                ChangeMapHead();
+            }
+            catch (System.Exception ex) when (ex is IOException || ex is System.IndexOutOfRangeException)
+            {
+                System.Windows.MessageBox.Show(ex.Message, "提示");
+                return;
+            }
             System.Windows.MessageBox.Show("修改完成", "提示");
         }
 
@@ -216,10 +224,10 @@ namespace WpfApp1
                     if (MusicID > 0 && (!storeMusicData.TryGetValue(useKey, out byte MapMusicID)))
                     {
                         storeMusicData.Add(useKey, MusicID);
-                        if (Light > 0 && (!storeLightData.TryGetValue(useKey, out byte MapLight)))
-                        {
-                            storeLightData.Add(useKey, Light);
-                        }
+                    }
+                    if (Light > 0 && (!storeLightData.TryGetValue(useKey, out byte MapLight)))
+                    {
+                        storeLightData.Add(useKey, Light);
                     }
                     if (Water > 0)
                     {
