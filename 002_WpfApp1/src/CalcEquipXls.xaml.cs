@@ -303,11 +303,11 @@ namespace WpfApp1
             {
                 num *= this.dgNum;
             }
-            // Math.Round rounds halves to even, so 2.5 gives 2 and 3.5 gives 4. Floor goes down,
-            // so -2.5 gives -3.
+            // Math.Round here rounds halves away from zero, so 2.5 gives 3 and 3.5 gives 4. Floor goes
+            // down, so -2.5 gives -3.
             if (this.CbConfig.SelectedIndex == 0)//四舍五入 
             {
-                num = Math.Round(num);
+                num = Math.Round(num, MidpointRounding.AwayFromZero);
             }
             else
             {//去尾法
