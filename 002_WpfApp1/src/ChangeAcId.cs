@@ -160,6 +160,11 @@ namespace WpfApp1
         private void RunWorkerCompleted_Handler(object sender, RunWorkerCompletedEventArgs args)
         {
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "消息");
+                return;
+            }
             MessageBox.Show("运行成功", "消息");
         }
 
