@@ -313,6 +313,11 @@ namespace WpfApp1
         {
             this.SetProcedureState(false);
             bgWorker.CancelAsync();
+            if (args.Error != null)
+            {
+                MessageBox.Show($"运行失败：{args.Error.Message}", "消息");
+                return;
+            }
             MessageBox.Show("运行成功", "消息");
         }
 
