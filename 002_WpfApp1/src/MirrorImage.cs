@@ -231,6 +231,7 @@ namespace WpfApp1
             // Offset files live in a Placements subfolder next to the image and share its base
             // name.
             var placementsDir = Path.Combine(Path.GetDirectoryName(pngPath), "Placements");
+            Directory.CreateDirectory(placementsDir);
             var oldTextPath = Path.Combine(placementsDir, Path.GetFileNameWithoutExtension(pngPath) + ".txt");
             var newTextPath = Path.Combine(placementsDir, Path.GetFileNameWithoutExtension(outPngPath) + ".txt");
 
@@ -276,6 +277,11 @@ namespace WpfApp1
         {
             SetProcedureState(false);
             bgWorker.CancelAsync();
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.Message, "消息");
+                return;
+            }
             MessageBox.Show("运行成功", "消息");
         }
     }
