@@ -239,11 +239,30 @@ namespace WpfApp1
                 Directory.Delete(cacheDir, true);
             }
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "消息");
+                return;
+            }
             MessageBox.Show("运行成功", "消息");
         }
         private static bool IsTrue()
         {
             return true;
+        }
+        private static string CommonDir(List<string> paths)
+        {
+            string dir = Path.GetDirectoryName(paths.First());
+            while (dir != null)
+            {
+                string prefix = dir.TrimEnd(Path.DirectorySeparatorChar);
+                if (paths.All(p => p.StartsWith(prefix + Path.DirectorySeparatorChar, StringComparison.Ordinal)))
+                {
+                    return prefix;
+                }
+                dir = Path.GetDirectoryName(dir);
+            }
+            return null;
         }
         /// <summary>
         /// Rescales the 4x output to the requested multiple. For example, with newScale 2 the scale
@@ -316,6 +335,10 @@ namespace WpfApp1
             {
                 return;
             }
+            if (bgWorker != null && bgWorker.IsBusy)
+            {
+                return;
+            }
 
             if (!Directory.Exists(textBox2.Text))
             {
@@ -331,9 +354,14 @@ namespace WpfApp1
             }
 
             outPath = textBox2.Text;
-            // All dropped files are treated as coming from the first file's folder when output
-            // paths are mirrored.
-            inPath = Path.GetDirectoryName(pngLS.First());
+            // Output paths are mirrored relative to the deepest folder shared by all dropped
+            // files.
+            inPath = CommonDir(pngLS);
+            if (inPath == null)
+            {
+                MessageBox.Show("拖入的文件须在同一磁盘");
+                return;
+            }
             SetProcedureState(true);
 
             pOutPath = outPath;
