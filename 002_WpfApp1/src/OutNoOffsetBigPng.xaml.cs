@@ -203,6 +203,11 @@ namespace WpfApp1
         private void RunWorkerCompleted_Handler(object sender, RunWorkerCompletedEventArgs args)
         {
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                System.Windows.MessageBox.Show(args.Error.Message, "错误");
+                return;
+            }
             System.Diagnostics.Process.Start(outPath);
             System.Windows.MessageBox.Show("运行成功", "消息");
         }
