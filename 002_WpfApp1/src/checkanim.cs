@@ -649,6 +649,8 @@ namespace WpfApp1
             showImageEffect3Time.Stop();
             showImageEffect4Time.Stop();
             equipPointOffset = new Point(0, 0);
+            plistDir = null;
+            effectDir.Clear();
 
             // The sheet path is anim\<apprType>\<apprType>_<appr in 4 digits>_<sex>_0.png. A
             // player appr 7 with sex "1" gives anim\player\player_0007_1_0.png. One frame is shown
@@ -1268,12 +1270,16 @@ namespace WpfApp1
             // Cleared before the try, so a failed crop leaves the control empty rather than
             // showing the previous frame.
             ImgShow.Source = null;
+            System.Drawing.Image image = null;
+            System.Drawing.Bitmap bitmap = null;
+            System.Drawing.Graphics graphics = null;
+            IntPtr hbitmap = IntPtr.Zero;
             try
             {
                 // Any failure from here on is swallowed, leaving the target image empty.
-                System.Drawing.Image image = System.Drawing.Image.FromFile(pmes.pngPath);
-                System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(width1, height1);
-                System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(bitmap);
+                image = System.Drawing.Image.FromFile(pmes.pngPath);
+                bitmap = new System.Drawing.Bitmap(width1, height1);
+                graphics = System.Drawing.Graphics.FromImage(bitmap);
                 graphics.DrawImage(image, new System.Drawing.Rectangle(0, 0, width1, height1), new Rectangle(x, y, width1, height1), GraphicsUnit.Pixel);
                 if (pmes.rotated)
                 {
@@ -1281,8 +1287,8 @@ namespace WpfApp1
                     bitmap.RotateFlip(RotateFlipType.Rotate270FlipNone);
                 }
                 // CreateBitmapSourceFromHBitmap copies the pixels, so the GDI handle made here is
-                // freed with DeleteObject right after.
-                IntPtr hbitmap = bitmap.GetHbitmap();
+                // freed with DeleteObject once drawing ends.
+                hbitmap = bitmap.GetHbitmap();
                 System.Windows.Media.ImageSource imageSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hbitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
                 ImgShow.Source = imageSource;
                 // The control takes the untrimmed source size. With Stretch None, the trimmed crop
@@ -1293,13 +1299,20 @@ namespace WpfApp1
                 // subtraction. Anchor (148,190) with offset (5,-3) gives a margin of (153,193).
                 ImgShow.Margin = new Thickness(coffset.X + pmes.offset.X, coffset.Y - pmes.offset.Y, 0, 0);
 
-                bitmap.Dispose();
-                graphics.Dispose();
-                DeleteObject(hbitmap);
             }
             catch (Exception ex)
             {
 
+            }
+            finally
+            {
+                graphics?.Dispose();
+                bitmap?.Dispose();
+                image?.Dispose();
+                if (hbitmap != IntPtr.Zero)
+                {
+                    DeleteObject(hbitmap);
+                }
             }
         }
 
