@@ -121,7 +121,8 @@ namespace WpfApp1.tools
         public void WriteXml()
         {
             // FileMode.Create truncates the target before writing; if Write fails, the backup is
-            // copied back, but only when a read of an existing file made one.
+            // copied back, but only when a read of an existing file made one, and the error is
+            // passed on.
             FileStream stream = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite);
             try
             {
@@ -136,6 +137,7 @@ namespace WpfApp1.tools
                 {
                     File.Copy(cacheFile, fileName, true);
                 }
+                throw;
             }
         }
         //在制定的单元格赋值字符串。
