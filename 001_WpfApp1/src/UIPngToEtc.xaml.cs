@@ -316,6 +316,7 @@ namespace WpfApp1
 
                 tmp2.Start();
                 runningTools[tmp2.Id] = tmp2;
+                var outTask = tmp2.StandardOutput.ReadToEndAsync();
                 string errString = tmp2.StandardError.ReadToEnd();
                 Console.WriteLine("errString" + errString);
                 if (!string.IsNullOrEmpty(errString))
@@ -323,7 +324,7 @@ namespace WpfApp1
                     errorStr = errString;
                 }
 
-                string strOuput = tmp2.StandardOutput.ReadToEnd();
+                string strOuput = outTask.Result;
                 Console.WriteLine("strOuput:" + strOuput);
                 tmp2.WaitForExit();
                 Process removed;
@@ -339,7 +340,7 @@ namespace WpfApp1
             SetProcedureState(false);
             bgWorker.CancelAsync();
             Process[] processes = Process.GetProcesses();
-            for (int i = 1; i <= processes.Length - 1; i++)
+            for (int i = 0; i <= processes.Length - 1; i++)
             {
                 if (runningTools.ContainsKey(processes[i].Id))
                 {
@@ -463,6 +464,7 @@ namespace WpfApp1
                 };
 
                 tmp.Start();
+                runningTools[tmp.Id] = tmp;
                 string errString = tmp.StandardError.ReadToEnd();
                 if (!string.IsNullOrEmpty(errString))
                 {
@@ -470,6 +472,8 @@ namespace WpfApp1
                     errorStr = errorStr + errString;
                 }
                 tmp.WaitForExit();
+                Process removed;
+                runningTools.TryRemove(tmp.Id, out removed);
                 tmp.Close();
                 file_num++;
                 worker.ReportProgress(file_num);
@@ -482,13 +486,14 @@ namespace WpfApp1
             bgWorker.CancelAsync();
 
             Process[] processes = Process.GetProcesses();
-            for (int i = 1; i <= processes.Length - 1; i++)
+            for (int i = 0; i <= processes.Length - 1; i++)
             {
-                if (processes[i].ProcessName == "cmd" || (processes[i].ProcessName == "pngquant"))
+                if (runningTools.ContainsKey(processes[i].Id))
                 {
                     processes[i].Kill();
                 }
             }
+            runningTools.Clear();
             if (args.Error != null)
             {
                 MessageBox.Show(args.Error.GetBaseException().Message, "消息");
