@@ -67,14 +67,31 @@ namespace WpfApp1
 
         private void grid_drop(object sender, System.Windows.DragEventArgs e)
         {
-            // Only the first dropped file is used. A drop that carries no file list throws here.
-            this.file_path = ((System.Array)e.Data.GetData(System.Windows.DataFormats.FileDrop)).GetValue(0).ToString();
-            Console.WriteLine("fileName ==== " + this.file_path);
-            Bitmap originalBitmap = new Bitmap(this.file_path, false);
-            image_open.Source = BitmapToBitmapImage(originalBitmap);
+            // Only the first dropped file is used. A drop that carries no file list, or a file
+            // that is not an image, changes nothing.
+            System.Array files = e.Data.GetData(System.Windows.DataFormats.FileDrop) as System.Array;
+            if (files == null || files.Length == 0)
+            {
+                return;
+            }
+            string dropped_path = files.GetValue(0).ToString();
+            Console.WriteLine("fileName ==== " + dropped_path);
+            try
+            {
+                using (Bitmap originalBitmap = new Bitmap(dropped_path, false))
+                {
+                    image_open.Source = BitmapToBitmapImage(originalBitmap);
 
-            image_open.Width = originalBitmap.Width;
-            image_open.Height = originalBitmap.Height;
+                    image_open.Width = originalBitmap.Width;
+                    image_open.Height = originalBitmap.Height;
+                }
+            }
+            catch (Exception)
+            {
+                System.Windows.MessageBox.Show("请放入图片！");
+                return;
+            }
+            this.file_path = dropped_path;
             this.textblock.Text = "文件位置： " + this.file_path;
             this.lable_name.Content = Path.GetFileNameWithoutExtension(this.file_path);
 
