@@ -310,7 +310,7 @@ namespace WpfApp1
         {
             bool pngb = false;
             List<string> pngLS = new List<string>();
-            foreach (var fileItem in ((Array)e.Data.GetData(DataFormats.FileDrop)))
+            foreach (var fileItem in (e.Data.GetData(DataFormats.FileDrop) as Array) ?? new string[0])
             {
                 string fileName = fileItem.ToString();
                 if (Directory.Exists(fileName))
