@@ -387,13 +387,12 @@ namespace WpfApp1
                         var txtPath = Path.Combine(offset_path, Path.GetFileNameWithoutExtension(pngPath) + ".txt");
                         if (File.Exists(txtPath))
                         {
-                            // The offset file needs at least two non-empty lines split by "\r\n":
-                            // X first, then Y. Unparsable values stay 0. Fewer lines throw, which
-                            // ends the whole loop.
+                            // The offset file holds X, then Y, on non-empty lines split by "\r\n".
+                            // Missing or unparsable values stay 0.
                             string[] res = File.ReadAllText(txtPath, Encoding.Default)
                               .Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries); // 按换行切割字符串
-                            int.TryParse(res[0], out offsetX);
-                            int.TryParse(res[1], out offsetY);
+                            int.TryParse(res.ElementAtOrDefault(0), out offsetX);
+                            int.TryParse(res.ElementAtOrDefault(1), out offsetY);
                         }
                     }
 
@@ -488,8 +487,8 @@ namespace WpfApp1
                     {
                         string[] res = File.ReadAllText(txtPath, Encoding.Default)
                           .Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries); // 按换行切割字符串
-                        int.TryParse(res[0], out offsetX);
-                        int.TryParse(res[1], out offsetY);
+                        int.TryParse(res.ElementAtOrDefault(0), out offsetX);
+                        int.TryParse(res.ElementAtOrDefault(1), out offsetY);
                     }
                 }
 
