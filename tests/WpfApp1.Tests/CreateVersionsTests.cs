@@ -161,11 +161,11 @@ namespace WpfApp1.Tests
         public void ClearMap_DeletesOnlyMapsMapInfoNeverNames()
         {
             var map = Path.Combine(Mir, "Map");
-            Txt(Path.Combine(Mir, @"Envir\MapInfo.txt"), "[0 Town]", "[x|y Cave]", "0 1 1 -> 3 2 2");
-            foreach (var f in new[] { "0.map", "3.MAP", "x.map", "y.map", "old.map", "readme.txt" }) Txt(Path.Combine(map, f), "m");
+            Txt(Path.Combine(Mir, @"Envir\MapInfo.txt"), "[0 Town]", "[x|y Cave]", "[5]", "[a|b]", "0 1 1 -> 3 2 2");
+            foreach (var f in new[] { "0.map", "3.MAP", "5.map", "a.map", "b.map", "x.map", "y.map", "old.map", "readme.txt" }) Txt(Path.Combine(map, f), "m");
 
             Assert.Contains("删除 " + Path.Combine(map, "old.map"), new ClearMap().executeXml(Mir));
-            Assert.Equal(new[] { "0.map", "3.MAP", "readme.txt", "x.map", "y.map" }, Directory.GetFiles(map).Select(Path.GetFileName).OrderBy(s => s, StringComparer.Ordinal));
+            Assert.Equal(new[] { "0.map", "3.MAP", "5.map", "a.map", "b.map", "readme.txt", "x.map", "y.map" }, Directory.GetFiles(map).Select(Path.GetFileName).OrderBy(s => s, StringComparer.Ordinal));
         }
 
         [Fact]
@@ -253,7 +253,7 @@ namespace WpfApp1.Tests
         public void OfficialMap_ListsOnlyUnofficialTopLevelMaps()
         {
             var map = Path.Combine(Mir, "Map");
-            foreach (var f in new[] { "0.map", "mine.map", Path.Combine("sub", "other.map") }) Txt(Path.Combine(map, f), "m");
+            foreach (var f in new[] { "0.map", "1.MAP", "mine.map", Path.Combine("sub", "other.map") }) Txt(Path.Combine(map, f), "m");
             Directory.CreateDirectory(Path.Combine(Mir, "Envir", "Data"));
 
             Assert.Equal("导出成功！", new SetOfficialMap().executeXml(Mir));
@@ -300,6 +300,7 @@ namespace WpfApp1.Tests
             Xls(suit, Row("//;套装编号"), Row("Idx"), Row(1, "kept"));
             Assert.StartsWith("缺少", new SetSuit().executeXml(Env));
             Assert.Equal("kept", Cell(Sheet(suit), 2, 1));
+            Assert.StartsWith("缺少", new SetMapToLower().executeXml(Env, Path.Combine(Mir, "Map")));   // no MapInfo.txt
         }
     }
 }
