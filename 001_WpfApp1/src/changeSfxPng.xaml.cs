@@ -360,6 +360,11 @@ namespace WpfApp1
         private void RunWorkerCompleted_Handler(object sender, RunWorkerCompletedEventArgs args)
         {
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             MessageBox.Show("运行成功", "消息");
         }
 
@@ -1539,6 +1544,11 @@ namespace WpfApp1
         private void RunWorkerCompleted_Handler2(object sender, RunWorkerCompletedEventArgs args)
         {
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             MessageBox.Show("导出完成!", "成功");
         }
 
@@ -2102,6 +2112,12 @@ namespace WpfApp1
         /// </summary>
         private void WorkerCompletedAnim(object sender, RunWorkerCompletedEventArgs args)
         {
+            if (args.Error != null)
+            {
+                SetProcedureState(false);
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             //执行场景
             SetProcedureState(true);
 
@@ -2158,6 +2174,12 @@ namespace WpfApp1
         /// </summary>
         private void WorkerCompletedScene(object sender, RunWorkerCompletedEventArgs args)
         {
+            if (args.Error != null)
+            {
+                SetProcedureState(false);
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             inPath = textBox1.Text;
             outPath = Path.Combine(textBox2.Text, "dev_h5");
             SetProcedureState(true);      
@@ -2181,6 +2203,11 @@ namespace WpfApp1
         private void WorkerCompletedRes(object sender, RunWorkerCompletedEventArgs args)
         {
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             MessageBox.Show("导出完成!", "成功");
         }
 
