@@ -269,6 +269,11 @@ namespace WpfApp1
         {
             // This also resets the bar to 0 when the run ends.
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             ShowMessageLable("修改完成");
         }
 
