@@ -139,6 +139,11 @@ namespace WpfApp1
         private void RunWorkerCompleted_Handler(object sender, RunWorkerCompletedEventArgs args)
         {
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             MessageBox.Show("导出完成", "成功");
         }
 
