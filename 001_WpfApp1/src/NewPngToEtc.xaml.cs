@@ -498,6 +498,11 @@ namespace WpfApp1
             }
             SetProcedureState(false);
             bgWorker.CancelAsync();
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             if (System.IO.Directory.Exists(outPath2))
             {
                 System.IO.Directory.Delete(outPath2, true);
@@ -851,6 +856,11 @@ namespace WpfApp1
             }
             SetProcedureState(false);
             bgWorker.CancelAsync();
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             Process.Start(outPath);
             MessageBox.Show("运行成功", "消息");
         }
@@ -965,6 +975,11 @@ namespace WpfApp1
                 return;
             }
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             if (string.IsNullOrEmpty(errorStr))
             {
                 CopyAllFile(inPath);
