@@ -491,6 +491,11 @@ namespace WpfApp1
 
             this.SaveMapNum();
 
+            if (args.Error != null)
+            {
+                System.Windows.MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             if (!string.IsNullOrEmpty(errorStr))
             {
                 System.Windows.MessageBox.Show(errorStr, "错误");
