@@ -848,6 +848,11 @@ namespace WpfApp1
         {
 
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             MessageBox.Show("导出完成");
         }
 
@@ -928,6 +933,11 @@ namespace WpfApp1
         {
 
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             MessageBox.Show("导出完成");
         }
 
@@ -995,6 +1005,11 @@ namespace WpfApp1
         {
 
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             MessageBox.Show("导出完成");
         }
 
