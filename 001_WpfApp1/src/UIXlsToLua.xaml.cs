@@ -318,6 +318,11 @@ namespace WpfApp1
         {
             SetProcedureState(false);
             bgWorker.CancelAsync();
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
 
             string tempPath = Path.Combine(inPath, "tempXls");
             if (Directory.Exists(tempPath))
