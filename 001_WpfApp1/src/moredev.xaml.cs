@@ -513,11 +513,18 @@ namespace WpfApp1
         }
 
         /// <summary>
-        /// This runs on the UI thread after DoWork returns, and it always starts the packer. The
-        /// packer is located through the current working directory, not the executable's folder.
+        /// This runs on the UI thread after DoWork returns, and it starts the packer unless DoWork
+        /// threw. The packer is located through the current working directory, not the
+        /// executable's folder.
         /// </summary>
         private void BlackWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
         {
+            if (args.Error != null)
+            {
+                SetProcedureState(false);
+                System.Windows.MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             //获取当前文件夹地址
             string appPath = System.Environment.CurrentDirectory;
             string argus = GetPythonJson(this.outPath, "");
