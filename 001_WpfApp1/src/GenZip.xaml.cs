@@ -520,6 +520,11 @@ namespace WpfApp1 {
 			if (!IsVisible) {
 				return;
 			}
+			if (args.Error != null) {
+				System.Windows.MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+				SetProcedureState(false);
+				return;
+			}
 			if (!string.IsNullOrEmpty(errorStr)) {
 				System.Windows.MessageBox.Show(errorStr, "错误");
 				SetProcedureState(false);
@@ -731,6 +736,11 @@ namespace WpfApp1 {
             if (File.Exists(cache)) {
                 File.Delete(cache);
             }
+			if (e.Error != null) {
+				_isRun = false;
+				System.Windows.MessageBox.Show(e.Error.GetBaseException().Message, "错误");
+				return;
+			}
 
 			// The manifest check and dir_cache.json are only for incremental packages. The cache
 			// file was already deleted above, so a full package leaves none.
@@ -1304,6 +1314,10 @@ namespace WpfApp1 {
 
 		private void GridShowCompleted(object sender, RunWorkerCompletedEventArgs args) {
 			gridShowMes.Visibility = Visibility.Hidden;
+			if (args.Error != null) {
+				System.Windows.MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+				return;
+			}
 			RushDirMes(textBox1.Text);
 			ShowMessageLable("已对比上次更新");
 		}
