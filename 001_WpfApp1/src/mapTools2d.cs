@@ -776,10 +776,11 @@ namespace WpfApp1
 
 
         /// <summary>
-        /// In batch mode, a failure retries or moves to the next row. A success saves the counts,
-        /// removes outCaChe, marks the row and moves on. Every batch branch returns before the
-        /// shared cleanup at the end. In single mode the first matching message wins: cancelled,
-        /// then too big, then EtcTool errors, then success.
+        /// A worker exception is shown first and ends the run in either mode. In batch mode, any
+        /// other failure retries or moves to the next row. A success saves the counts, removes
+        /// outCaChe, marks the row and moves on. Every batch branch returns before the shared
+        /// cleanup at the end. In single mode the first matching message wins: cancelled, then too
+        /// big, then EtcTool errors, then success.
         /// </summary>
         private void RunWorkerCompleted_Handler(object sender, RunWorkerCompletedEventArgs args)
         {
@@ -790,6 +791,11 @@ namespace WpfApp1
             // SetProcedureState resets offsetCount. It has to run before SplitAllPng counts
             // changed offsets and before GetNeedFixOffset reads that count.
             SetProcedureState(false);
+            if (args.Error != null)
+            {
+                MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+                return;
+            }
             if (makeDir)
             {
                 if (!isSucceed || !string.IsNullOrEmpty(errorStr))
