@@ -508,6 +508,11 @@ namespace WpfApp1
 
 			SetProcedureState(false);
 			bgWorker.CancelAsync();
+			if (args.Error != null)
+			{
+				MessageBox.Show(args.Error.GetBaseException().Message, "错误");
+				return;
+			}
 
 			if (Directory.Exists(outPath2))
 			{
