@@ -105,10 +105,10 @@ namespace WpfApp1
 				System.Windows.MessageBox.Show("版本目录不存在!", "提示");
 				return;
 			}
-			string text = Path.Combine(this.textBox2.Text, "Mir200\\Envir\\MapInfo.txt");
-			if (!File.Exists(text))
+			string mapInfoPath = Path.Combine(this.textBox2.Text, "Mir200\\Envir\\MapInfo.txt");
+			if (!File.Exists(mapInfoPath))
 			{
-				System.Windows.MessageBox.Show(text + "不存在!", "提示");
+				System.Windows.MessageBox.Show(mapInfoPath + "不存在!", "提示");
 				return;
 			}
 			this.SaveVersions();
@@ -119,129 +119,129 @@ namespace WpfApp1
 			// Lines are split on CRLF only, and lines starting with ';' are skipped. The name is
 			// the first space- or tab-separated word inside the first [...], taking the part after
 			// '|' if there is one: "[a|b c]" gives "b".
-			string[] array = File.ReadAllText(text, Encoding.Default).Split(new string[]
+			string[] lines = File.ReadAllText(mapInfoPath, Encoding.Default).Split(new string[]
 			{
 				"\r\n"
 			}, StringSplitOptions.RemoveEmptyEntries);
-			foreach (string text2 in array)
+			foreach (string line in lines)
 			{
-				if (!text2[0].ToString().Equals(";"))
+				if (!line[0].ToString().Equals(";"))
 				{
-					string value = new Regex("\\[([^]]+)\\]", RegexOptions.IgnoreCase).Match(text2).Groups[1].Value;
-					if (!string.IsNullOrEmpty(value))
+					string bracket = new Regex("\\[([^]]+)\\]", RegexOptions.IgnoreCase).Match(line).Groups[1].Value;
+					if (!string.IsNullOrEmpty(bracket))
 					{
-						string[] array3 = value.Split(new string[]
+						string[] words = bracket.Split(new string[]
 						{
 							" ",
 							"\t"
 						}, StringSplitOptions.RemoveEmptyEntries);
-						if (Enumerable.Count<string>(array3) != 0)
+						if (Enumerable.Count<string>(words) != 0)
 						{
-							if (array3[0].Contains("|"))
+							if (words[0].Contains("|"))
 							{
-								string[] array4 = array3[0].Split(new char[]
+								string[] names = words[0].Split(new char[]
 								{
 									'|'
 								});
-								if (Enumerable.Count<string>(array4) != 0)
+								if (Enumerable.Count<string>(names) != 0)
 								{
-									this.mapDic[array4[1].Trim()] = true;
+									this.mapDic[names[1].Trim()] = true;
 								}
 							}
 							else
 							{
-								this.mapDic[array3[0].Trim()] = true;
+								this.mapDic[words[0].Trim()] = true;
 							}
 						}
 					}
 				}
 			}
-			List<string> list = new List<string>();
-			string path = Path.Combine(this.textBox1.Text, "scene\\map");
+			List<string> unusedMaps = new List<string>();
+			string mapDir = Path.Combine(this.textBox1.Text, "scene\\map");
 			// Matching is by name without extension and is case-sensitive.
-			foreach (string text3 in Enumerable.Where<string>(Directory.GetFiles(path, "*.*", SearchOption.TopDirectoryOnly), (string s) => s.ToLower().EndsWith(".map")))
+			foreach (string mapFile in Enumerable.Where<string>(Directory.GetFiles(mapDir, "*.*", SearchOption.TopDirectoryOnly), (string s) => s.ToLower().EndsWith(".map")))
 			{
-				string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(text3);
+				string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(mapFile);
 				if (!this.mapDic.ContainsKey(fileNameWithoutExtension))
 				{
-					list.Add(fileNameWithoutExtension);
+					unusedMaps.Add(fileNameWithoutExtension);
 				}
 			}
-			if (Enumerable.Count<string>(list) > 0)
+			if (Enumerable.Count<string>(unusedMaps) > 0)
 			{
-				string text4 = "";
+				string listText = "";
 				// Lists at most 100 names, five per line; 12 names give lines of 5, 5 and 2.
-				int num = 1;
-				foreach (string text5 in list)
+				int count = 1;
+				foreach (string name in unusedMaps)
 				{
-					if (num > 100)
+					if (count > 100)
 					{
-						text4 += "...";
+						listText += "...";
 						break;
 					}
-					text4 = text4 + text5 + "\t";
-					if (num % 5 == 0)
+					listText = listText + name + "\t";
+					if (count % 5 == 0)
 					{
-						text4 += "\r\n";
+						listText += "\r\n";
 					}
-					num++;
+					count++;
 				}
 				// Answering No returns before any deletion, including the image cleanup.
-				if (System.Windows.MessageBox.Show("确定清理无用地图么？\r\n" + text4, "提示", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
+				if (System.Windows.MessageBox.Show("确定清理无用地图么？\r\n" + listText, "提示", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
 				{
 					return;
 				}
-				foreach (string text6 in list)
+				foreach (string name in unusedMaps)
 				{
-					File.Delete(Path.Combine(path, text6 + ".map"));
+					File.Delete(Path.Combine(mapDir, name + ".map"));
 				}
 			}
 			// The folder is scanned again after deletion so that only surviving maps mark image
 			// sets as used.
-			foreach (string text7 in Enumerable.Where<string>(Directory.GetFiles(path, "*.*", SearchOption.TopDirectoryOnly), (string s) => s.ToLower().EndsWith(".map")))
+			foreach (string mapFile in Enumerable.Where<string>(Directory.GetFiles(mapDir, "*.*", SearchOption.TopDirectoryOnly), (string s) => s.ToLower().EndsWith(".map")))
 			{
-				this.LoadMap(text7);
+				this.LoadMap(mapFile);
 			}
-			string text8 = Path.Combine(this.textBox1.Text, "scene\\objects");
+			string objectsDir = Path.Combine(this.textBox1.Text, "scene\\objects");
 			// An empty set skips the folder, so if no map yields an id, no image is deleted.
-			if (this.lsObjDic.Count > 0 && Directory.Exists(text8))
+			if (this.lsObjDic.Count > 0 && Directory.Exists(objectsDir))
 			{
-				foreach (string text9 in Enumerable.Where<string>(Directory.GetFiles(text8, "*.*", SearchOption.TopDirectoryOnly), (string s) => s.ToLower().EndsWith(".png") || s.ToLower().EndsWith(".plist")))
+				foreach (string file in Enumerable.Where<string>(Directory.GetFiles(objectsDir, "*.*", SearchOption.TopDirectoryOnly), (string s) => s.ToLower().EndsWith(".png") || s.ToLower().EndsWith(".plist")))
 				{
-					string text10 = Path.GetFileNameWithoutExtension(text9);
+					string name = Path.GetFileNameWithoutExtension(file);
 					// The set id is the digit run between leading non-digits and '_', so
 					// "ab3_12.png" and "ab3_12.plist" both give "3". Names the pattern does not
 					// match are deleted.
-					string value2 = new Regex("\\D+(\\d+)_\\d+", RegexOptions.IgnoreCase).Match(text10).Groups[1].Value;
-					if (!this.lsObjDic.ContainsKey(value2))
+					string setId = new Regex("\\D+(\\d+)_\\d+", RegexOptions.IgnoreCase).Match(name).Groups[1].Value;
+					if (!this.lsObjDic.ContainsKey(setId))
 					{
-						File.Delete(text9);
+						File.Delete(file);
 					}
 				}
 			}
-			string text11 = Path.Combine(this.textBox1.Text, "scene\\tiles");
-			if (this.lsTileDic.Count > 0 && Directory.Exists(text11))
+			string tilesDir = Path.Combine(this.textBox1.Text, "scene\\tiles");
+			if (this.lsTileDic.Count > 0 && Directory.Exists(tilesDir))
 			{
-				foreach (string text12 in Enumerable.Where<string>(Directory.GetFiles(text11, "*.*", SearchOption.TopDirectoryOnly), (string s) => s.ToLower().EndsWith(".png") || s.ToLower().EndsWith(".plist")))
+				foreach (string file in Enumerable.Where<string>(Directory.GetFiles(tilesDir, "*.*", SearchOption.TopDirectoryOnly), (string s) => s.ToLower().EndsWith(".png") || s.ToLower().EndsWith(".plist")))
 				{
-					string text13 = Path.GetFileNameWithoutExtension(text12);
-					string value3 = new Regex("\\D+(\\d+)_\\d+", RegexOptions.IgnoreCase).Match(text13).Groups[1].Value;
-					if (!this.lsTileDic.ContainsKey(value3))
+					string name = Path.GetFileNameWithoutExtension(file);
+					string setId = new Regex("\\D+(\\d+)_\\d+", RegexOptions.IgnoreCase).Match(name).Groups[1].Value;
+					if (!this.lsTileDic.ContainsKey(setId))
 					{
-						File.Delete(text12);
+						File.Delete(file);
 					}
 				}
 			}
-			string text14 = Path.Combine(this.textBox1.Text, "scene\\smtiles");
-			if (this.lsSmtileDic.Count > 0 && Directory.Exists(text14))
+			string smtilesDir = Path.Combine(this.textBox1.Text, "scene\\smtiles");
+			if (this.lsSmtileDic.Count > 0 && Directory.Exists(smtilesDir))
 			{
-				foreach (string text15 in Enumerable.Where<string>(Directory.GetFiles(text14, "*.*", SearchOption.TopDirectoryOnly), (string s) => s.ToLower().EndsWith(".png") || s.ToLower().EndsWith(".plist")))
+				foreach (string file in Enumerable.Where<string>(Directory.GetFiles(smtilesDir, "*.*", SearchOption.TopDirectoryOnly), (string s) => s.ToLower().EndsWith(".png") || s.ToLower().EndsWith(".plist")))
 				{
-					string text16 = Path.GetFileNameWithoutExtension(text15);
-					string value4 = new Regex("\\D+(\\d+)_\\d+", RegexOptions.IgnoreCase).Match(text16).Groups[1].Value;
-					if (!this.lsSmtileDic.ContainsKey(value4))
+					string name = Path.GetFileNameWithoutExtension(file);
+					string setId = new Regex("\\D+(\\d+)_\\d+", RegexOptions.IgnoreCase).Match(name).Groups[1].Value;
+					if (!this.lsSmtileDic.ContainsKey(setId))
 					{
-						File.Delete(text15);
+						File.Delete(file);
 					}
 				}
 			}
@@ -262,86 +262,84 @@ namespace WpfApp1
 			// Header: two loop counts, 24 skipped bytes, then 24 bytes whose first byte picks the
 			// cell size. A cell is 12 bytes by default, 14 for format 2 and 36 for format 6.
 			BinaryReader binaryReader = new BinaryReader(new FileStream(mapPath, FileMode.Open));
-			ushort num;
-			ushort num2;
-			int num3;
+			ushort width;
+			ushort height;
+			int format;
 			try
 			{
-				num = binaryReader.ReadUInt16();
-				num2 = binaryReader.ReadUInt16();
+				width = binaryReader.ReadUInt16();
+				height = binaryReader.ReadUInt16();
 				binaryReader.ReadBytes(16);
 				binaryReader.ReadBytes(8);
 				byte[] bytes = binaryReader.ReadBytes(24);
-				num3 = Encoding.ASCII.GetChars(bytes)[0];
+				format = Encoding.ASCII.GetChars(bytes)[0];
 			}
 			catch (Exception)
 			{
 				binaryReader.Close();
 				return;
 			}
-			for (int i = 0; i < (int)num; i++)
+			for (int i = 0; i < width; i++)
 			{
-				for (int j = 0; j < (int)num2; j++)
+				for (int j = 0; j < height; j++)
 				{
 					try
 					{
-						ushort num4 = binaryReader.ReadUInt16();
-						ushort num5 = binaryReader.ReadUInt16();
-						ushort num6 = binaryReader.ReadUInt16();
-						byte[] array = binaryReader.ReadBytes(6);
-						char c = '\0';
-						char c2 = '\0';
-						char c3 = '\0';
-						if (num3 == 2)
+						ushort tileImg = binaryReader.ReadUInt16();
+						ushort smTileImg = binaryReader.ReadUInt16();
+						ushort objImg = binaryReader.ReadUInt16();
+						byte[] cellBytes = binaryReader.ReadBytes(6);
+						char objArea = '\0';
+						char tileArea = '\0';
+						char smTileArea = '\0';
+						if (format == 2)
 						{
-							byte[] array2 = binaryReader.ReadBytes(2);
-							c = (char)array[4];
-							c2 = (char)array2[0];
-							c3 = (char)array2[1];
+							byte[] areaBytes = binaryReader.ReadBytes(2);
+							objArea = (char)cellBytes[4];
+							tileArea = (char)areaBytes[0];
+							smTileArea = (char)areaBytes[1];
 						}
-						else if (num3 == 6)
+						else if (format == 6)
 						{
-							byte[] array3 = binaryReader.ReadBytes(2);
-							c = (char)array[4];
-							c2 = (char)array3[0];
-							c3 = (char)array3[1];
+							byte[] areaBytes = binaryReader.ReadBytes(2);
+							objArea = (char)cellBytes[4];
+							tileArea = (char)areaBytes[0];
+							smTileArea = (char)areaBytes[1];
 							binaryReader.ReadBytes(22);
 						}
 						else
 						{
-							c = (char)array[4];
+							objArea = (char)cellBytes[4];
 						}
-						string.Format("{0},{1}", i, j);
-						int num7 = -1;
-						int num8 = 0;
+						int objIndex = -1;
+						int objSet = 0;
 						// Only the low 15 bits count: 0x8000 marks no object, but 0x8005 does.
-						int num9 = (int)num6 & 32767;
-						if (num9 > 0)
+						int objId = objImg & 32767;
+						if (objId > 0)
 						{
-							num7 = num9 - 1;
-							num8 = (int)c;
+							objIndex = objId - 1;
+							objSet = objArea;
 						}
-						if (num7 != -1)
+						if (objIndex != -1)
 						{
-							this.lsObjDic[(num8 + 1).ToString()] = true;
+							this.lsObjDic[(objSet + 1).ToString()] = true;
 						}
 						// Tile ids are read only from cells where both indices are even.
-						if (((int)num4 & 32767) > 0 && j % 2 == 0 && i % 2 == 0)
+						if ((tileImg & 32767) > 0 && j % 2 == 0 && i % 2 == 0)
 						{
-							this.lsTileDic[((int)c2 + 1).ToString()] = true;
+							this.lsTileDic[(tileArea + 1).ToString()] = true;
 						}
-						int num10 = -1;
-						int num11 = 0;
-						ushort num12 = num5;
+						int smTileIndex = -1;
+						int smTileSet = 0;
 						// This field is tested whole, with no mask.
-						if (num12 > 0)
+						if (smTileImg > 0)
 						{
-							num10 = (int)(num12 - 1);
-							num11 = (int)c3;
+							smTileIndex = smTileImg - 1;
+							smTileSet = smTileArea;
 						}
-						if (num10 > -1)
+						if (smTileIndex > -1)
 						{
-							this.lsSmtileDic[(num11 + 1).ToString()] = true;
+							this.lsSmtileDic[(smTileSet + 1).ToString()] = true;
 						}
 					}
 					catch (Exception)
