@@ -337,7 +337,7 @@ namespace WpfApp1 {
 			}
 		}
 
-		private string GetPythonJson(string outPath, int isAddPack) {
+		private string GetPythonArgs(string outPath, int isAddPack) {
 			string fun = "gen_assets_dev";
 			// All whitespace is stripped from the version before it is sent, but the output folder
 			// name uses the raw text.
@@ -351,9 +351,9 @@ namespace WpfApp1 {
 			Util.setBlank(ref versions);
 
 			// 应用参数 - function && 功能 && 输入路径 && 输出路径 && 版本号 && 空字符串 && isCheckedEncrypt && isOutApkres && useKey && 1 or 0是否添加本地资源 && gameId
-			string json = $"function&&{fun}&&{inPath}&&{outPath}&&{versions}&&&&{isCheckedEncrypt}&&{isOutApkres}&&{useKey}&&{isAddPack}&&{gameId}";
+			string pyArgs = $"function&&{fun}&&{inPath}&&{outPath}&&{versions}&&&&{isCheckedEncrypt}&&{isOutApkres}&&{useKey}&&{isAddPack}&&{gameId}";
 
-			return json;
+			return pyArgs;
 		}
 
 		// 点击生成 生成按钮事件 打包
@@ -763,13 +763,13 @@ namespace WpfApp1 {
 			}
 
 			string curPath = Environment.CurrentDirectory;
-			string json = GetPythonJson(outPath, isAddPack);
+			string pyArgs = GetPythonArgs(outPath, isAddPack);
 			System.Windows.Forms.Application.DoEvents();
 
 			exeProcess = new Process {
 				StartInfo = {
 					FileName = Path.Combine(curPath, "tools", "CallPython.exe"),
-					Arguments = json,
+					Arguments = pyArgs,
 					CreateNoWindow = true,
 					UseShellExecute = false,
 					RedirectStandardInput = true,

@@ -438,7 +438,7 @@ namespace WpfApp1
         /// <param name="packPath"></param>
         /// <param name="outStr"></param>
         /// <returns></returns>
-        private string GetPythonJson(string cName, string packPath, string outStr)
+        private string GetPythonArgs(string cName, string packPath, string outStr)
         {
             Util.setBlank(ref packPath);
             Util.setBlank(ref outStr);
@@ -463,7 +463,7 @@ namespace WpfApp1
                     StartInfo =
                     {
                         FileName = Path.Combine(Environment.CurrentDirectory, "tools", "CallPython.exe"),
-                        Arguments = GetPythonJson(Path.GetFileName(dirPath), dirPath, outPath),
+                        Arguments = GetPythonArgs(Path.GetFileName(dirPath), dirPath, outPath),
                         CreateNoWindow = true,
                         UseShellExecute = false,
                         RedirectStandardInput = true,

@@ -154,7 +154,7 @@ namespace WpfApp1
 
        
 
-        private string GetPythonJson(string file, bool? _isCbOffset)
+        private string GetPythonArgs(string file, bool? _isCbOffset)
         {
             Util.setBlank(ref file);
 
@@ -190,7 +190,7 @@ namespace WpfApp1
                         // it is recorded as missing.
                         if(File.Exists(orginPng))
                         {
-                            var cmdStr = GetPythonJson(oldFileName, isCbOffset);
+                            var cmdStr = GetPythonArgs(oldFileName, isCbOffset);
                             var PythonExePath = Path.Combine(root_path, "tools", "CallPython.exe");
                             // 生成子进程所需的所有条件。
 

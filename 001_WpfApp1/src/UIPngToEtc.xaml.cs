@@ -184,17 +184,16 @@ namespace WpfApp1
         }
 
         /// <summary>
-        /// Despite the name, this is not JSON. It is one "&amp;&amp;"-separated argument,
-        /// "function&amp;&amp;PngGzip&amp;&amp;&lt;src&gt;&amp;&amp;&lt;dest&gt;", built from both
-        /// paths after Util.setBlank has been applied to them.
+        /// One "&amp;&amp;"-separated argument, "function&amp;&amp;PngGzip&amp;&amp;&lt;src&gt;&amp;&amp;&lt;dest&gt;",
+        /// built from both paths after Util.setBlank has been applied to them.
         /// </summary>
-        private string GetPythonJson(string file, string  relOutPath)
+        private string GetPythonArgs(string file, string  relOutPath)
         {
             Util.setBlank(ref file);
             Util.setBlank(ref relOutPath);
             string constfunction = "PngGzip";
-            string pngGzipJson = "function" + "&&" + constfunction + "&&" + file + "&&" + relOutPath;
-            return pngGzipJson;
+            string pyArgs = "function" + "&&" + constfunction + "&&" + file + "&&" + relOutPath;
+            return pyArgs;
         }
 
         /// <summary>
@@ -299,13 +298,13 @@ namespace WpfApp1
                     state.Stop();
                     return;
                 }
-                string pyJson = GetPythonJson(file2, relOutPath);
+                string pyArgs = GetPythonArgs(file2, relOutPath);
                 var tmp2 = new Process
                 {
                     StartInfo =
                         {
                             FileName = Path.Combine(path,"tools","CallPython.exe"),
-                            Arguments = pyJson ,
+                            Arguments = pyArgs ,
                             CreateNoWindow = true,
                             UseShellExecute = false,
                             RedirectStandardInput = true,

@@ -235,7 +235,7 @@ namespace WpfApp1
             LabelProgress.Content = present.ToString() + "%";                          //显示
         }
 
-        private string GetPythonJson(string file)
+        private string GetPythonArgs(string file)
         {
             Util.setBlank(ref file);
             string method = "PngSplit";

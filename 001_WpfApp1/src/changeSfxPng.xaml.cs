@@ -641,7 +641,7 @@ namespace WpfApp1
             return true;
         }
         //直接使用一个分割图片
-        private string GetPythonJson(string file)
+        private string GetPythonArgs(string file)
         {
             string function = "NormalSplit";
             string cachePath = file;
@@ -651,7 +651,7 @@ namespace WpfApp1
             return "function&&" + function + "&&" + cachePath + "&&1";
         }
 
-        private string GetPythonJson2(string cName,string packPath, string outStr,int alpha)
+        private string GetPythonArgs2(string cName,string packPath, string outStr,int alpha)
         {
             string function = "Packer";
             string cachePath = packPath;
@@ -692,7 +692,7 @@ namespace WpfApp1
          
                 Util.CheckDir(outPngPath);
                 //分割图集
-                string cachePath1 = GetPythonJson(tempUnPackPath);
+                string cachePath1 = GetPythonArgs(tempUnPackPath);
                 Process p = new Process();
                 p.StartInfo.FileName = Path.Combine(root_path, "tools", "CallPython.exe");
                 p.StartInfo.Arguments = cachePath1;
@@ -783,7 +783,7 @@ namespace WpfApp1
                     showMes2 = packName3.Replace("_", "__");
                     // Packer receives the group name, the group folder and the output folder, with
                     // 0 as the last field.
-                    string cachePath2 = GetPythonJson2(Path.GetFileName(item.Key),item.Key, outPngPath, 0);
+                    string cachePath2 = GetPythonArgs2(Path.GetFileName(item.Key),item.Key, outPngPath, 0);
                     Process p2 = new Process();
                     p2.StartInfo.FileName = Path.Combine(root_path, "tools", "CallPython.exe");
                     p2.StartInfo.Arguments = cachePath2;
@@ -1675,7 +1675,7 @@ namespace WpfApp1
             p.Close();
         }
 
-        private string GetPythonJson(string file, string outPath)
+        private string GetPythonArgs(string file, string outPath)
         {
             string function = "NormalSplit";
             var cachePath = file;
@@ -1719,7 +1719,7 @@ namespace WpfApp1
                     {
                         return;
                     }
-                    string cachePath = GetPythonJson(filePath, outDir);
+                    string cachePath = GetPythonArgs(filePath, outDir);
                     Process p = new Process();
                     p.StartInfo.FileName = Path.Combine(root_path, "tools", "CallPython.exe");
                     p.StartInfo.Arguments = cachePath;

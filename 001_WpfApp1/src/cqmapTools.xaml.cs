@@ -432,7 +432,7 @@ namespace WpfApp1 {
     /// Builds an "&amp;&amp;"-separated argument string: function, packer class, pack name, pack
     /// folder, output folder, and a trailing "0#0#0".
     /// </summary>
-    private string GetPythonJson(string cName, string packPath, string outStr) {
+    private string GetPythonArgs(string cName, string packPath, string outStr) {
       Util.setBlank(ref packPath);
       Util.setBlank(ref outStr);
       string className = "Packer";
@@ -458,7 +458,7 @@ namespace WpfApp1 {
               // The packer writes next to where the pack's parent folder maps in the output tree.
               string t_outPath = System.IO.Path.GetDirectoryName(t_path).Replace(inPath, outPath);
               Util.CheckDir(t_outPath);
-              string sProcessStartInfo = GetPythonJson(t_name, t_path, t_outPath);
+              string sProcessStartInfo = GetPythonArgs(t_name, t_path, t_outPath);
               Process p = new Process {
                 StartInfo ={
                   FileName = System.IO.Path.Combine(root_path, "tools", "CallPython.exe"), //调用程序名字

@@ -177,7 +177,7 @@ namespace WpfApp1
         /// Builds the "&amp;&amp;"-separated argument string for CallPython.exe:
         /// "function&amp;&amp;Packer&amp;&amp;&lt;cName&gt;&amp;&amp;&lt;packPath&gt;&amp;&amp;&lt;outStr&gt;&amp;&amp;0#0#0#0#1".
         /// </summary>
-        private string GetPythonJson(string cName, string packPath, string outStr)
+        private string GetPythonArgs(string cName, string packPath, string outStr)
         {
             Util.setBlank(ref packPath);
             Util.setBlank(ref outStr);
@@ -381,7 +381,7 @@ namespace WpfApp1
                 // The bucket number becomes the atlas name, so the helper's output is expected as
                 // "<bucket>.plist" in output_path.
                 string cName = Path.GetFileName(file.Key);
-                string strArgs = this.GetPythonJson(cName, dirKey, output_path);
+                string strArgs = this.GetPythonArgs(cName, dirKey, output_path);
                 Process exep = new Process();
                 exep.StartInfo.FileName = Path.Combine(root_path, "tools\\CallPython.exe");
                 exep.StartInfo.Arguments = strArgs;

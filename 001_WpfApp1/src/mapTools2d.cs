@@ -512,22 +512,22 @@ namespace WpfApp1
         /// <summary>
         /// 拼接JSON字符串
         /// </summary>
-        private string GetPythonJson(string cName,string packPath, string outStr)
+        private string GetPythonArgs(string cName,string packPath, string outStr)
         {
             Util.setBlank(ref packPath);
             Util.setBlank(ref outStr);
             string nameStr = "Packer";
           
-            //拼接json
-            string json = "";
+            //拼接参数
+            string pyArgs = "";
             string Str = "0#0#0";
             if (isCheckedBig)
             {
                 Str = "0#0#0#0#1";
             }
-            json = "function&&" + nameStr + "&&" + cName + "&&" + packPath + "&&" + outStr + "&&" + Str;
+            pyArgs = "function&&" + nameStr + "&&" + cName + "&&" + packPath + "&&" + outStr + "&&" + Str;
 
-            return json;
+            return pyArgs;
         }
 
 
@@ -559,12 +559,12 @@ namespace WpfApp1
                     // All whitespace is removed from the atlas name, so "obj12_ " plus index 3
                     // becomes "obj12_3".
                     string cName = System.Text.RegularExpressions.Regex.Replace(name + dir_idx.ToString(), @"\s", "");
-                    string json = GetPythonJson(cName, MdicInPath, output_path);
+                    string pyArgs = GetPythonArgs(cName, MdicInPath, output_path);
 
                     /*运行ttp*/
                     Process exep = new Process();
                     exep.StartInfo.FileName = Path.Combine(root_path, "tools", "CallPython.exe");
-                    exep.StartInfo.Arguments = json;
+                    exep.StartInfo.Arguments = pyArgs;
                     Console.WriteLine("exep.StartInfo.Arguments === " + exep.StartInfo.Arguments);
                     exep.StartInfo.CreateNoWindow = true;//静默打开
                     exep.StartInfo.UseShellExecute = false;
@@ -728,14 +728,14 @@ namespace WpfApp1
                    state.Stop();//Parallel停止执行                                
                    return;//退出循环
                }
-               /*拼接json*/
-               string json = GetPythonJson(file2, outPath);
+               /*拼接参数*/
+               string pyArgs = GetPythonArgs(file2, outPath);
                Process exep = new Process
                {
                    StartInfo =
                     {
                         FileName = Path.Combine(root_path, "tools", "CallPython.exe"),
-                        Arguments = json,
+                        Arguments = pyArgs,
                         CreateNoWindow = true,
                         UseShellExecute = false,
                         RedirectStandardInput = true,//接受来自调用程序的输入信息 
@@ -760,17 +760,17 @@ namespace WpfApp1
            
         }
 
-        private string GetPythonJson(string file, string relOutPath)
+        private string GetPythonArgs(string file, string relOutPath)
         {
             Util.setBlank(ref file);
             Util.setBlank(ref relOutPath);
             string nameStr = "PngGzip";
-            //拼接json
-            //拼接json
-            string json = "";
-            json = "function&&" + nameStr + "&&" + file + "&&" + relOutPath;
+            //拼接参数
+            //拼接参数
+            string pyArgs = "";
+            pyArgs = "function&&" + nameStr + "&&" + file + "&&" + relOutPath;
 
-            return json;
+            return pyArgs;
         }
 
 

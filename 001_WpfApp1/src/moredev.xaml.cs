@@ -281,7 +281,7 @@ namespace WpfApp1
         /// </summary>
         /// <param name="outPath"></param>
         /// <returns></returns>
-        private string GetPythonJson(string outPath, string outStr)
+        private string GetPythonArgs(string outPath, string outStr)
         {
 
             //方法名
@@ -527,7 +527,7 @@ namespace WpfApp1
             }
             //获取当前文件夹地址
             string appPath = System.Environment.CurrentDirectory;
-            string argus = GetPythonJson(this.outPath, "");
+            string argus = GetPythonArgs(this.outPath, "");
             System.Windows.Forms.Application.DoEvents();
 
             exeProcess = new Process();
