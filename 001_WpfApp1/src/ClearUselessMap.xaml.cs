@@ -200,7 +200,13 @@ namespace WpfApp1
 			// sets as used.
 			foreach (string mapFile in Enumerable.Where<string>(Directory.GetFiles(mapDir, "*.*", SearchOption.TopDirectoryOnly), (string s) => s.ToLower().EndsWith(".map")))
 			{
-				this.LoadMap(mapFile);
+				// A map that can't be read whole would leave its image sets unmarked, so nothing is
+				// deleted.
+				if (!this.LoadMap(mapFile))
+				{
+					System.Windows.MessageBox.Show(mapFile + " 读取失败", "错误");
+					return;
+				}
 			}
 			string objectsDir = Path.Combine(this.textBox1.Text, "scene\\objects");
 			// An empty set skips the folder, so if no map yields an id, no image is deleted.
@@ -249,15 +255,16 @@ namespace WpfApp1
 		}
 
 		/// <summary>
-		/// Ids are stored as the index byte plus one, in decimal: byte 2 marks set "3".
+		/// Ids are stored as the index byte plus one, in decimal: byte 2 marks set "3". Returns
+		/// false when the map ends before all its cells are read.
 		/// </summary>
-		private void LoadMap(string mapPath)
+		private bool LoadMap(string mapPath)
 		{
 			FileInfo fileInfo = new FileInfo(mapPath);
 			if (fileInfo.Length == 0L && System.Windows.MessageBox.Show("地图文件错误, 是否删除？", "提示", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
 			{
 				File.Delete(mapPath);
-				return;
+				return true;
 			}
 			// Header: two loop counts, 24 skipped bytes, then 24 bytes whose first byte picks the
 			// cell size. A cell is 12 bytes by default, 14 for format 2 and 36 for format 6.
@@ -277,7 +284,7 @@ namespace WpfApp1
 			catch (Exception)
 			{
 				binaryReader.Close();
-				return;
+				return false;
 			}
 			for (int i = 0; i < width; i++)
 			{
@@ -345,12 +352,13 @@ namespace WpfApp1
 					catch (Exception)
 					{
 						binaryReader.Close();
-						return;
+						return false;
 					}
 				}
 			}
 
 			binaryReader.Close();
+			return true;
 		}
 	}
 }

@@ -29,6 +29,9 @@ namespace WpfApp1
         {
             InitializeComponent();
             Title += Util.GetWebsiteStr();
+            // An empty list until a stored or chosen folder exists, so the buttons have a list to
+            // walk.
+            name_list.ItemsSource = new ObservableCollection<ExplodeShowInfo>();
             textBox1.Text = Util.GetFolderPath(FolderName, "input", "generalMirserver", "");
             _timerGetTime = new WinForms.Timer();
             _timerGetTime.Tick += new EventHandler(HandleTime);
@@ -394,6 +397,7 @@ namespace WpfApp1
                         if (!string.IsNullOrEmpty(TBchange1.Text))
                         {
                             strs.WriteLine(TBchange1.Text);
+                            continue;
                         }
                         else if (!string.IsNullOrEmpty(TBchange2.Text))
                         {
@@ -405,6 +409,7 @@ namespace WpfApp1
                                 var endInt = (int)(getInt1 * changeInt);
                                 endInt = endInt < 1 ? 1 : endInt;
                                 strs.WriteLine(string.Format("{0}", endInt));
+                                continue;
                             }
                         }
                         else if (!string.IsNullOrEmpty(TBchange3.Text) && int.TryParse(TBchange3.Text, out int changeInt2))
@@ -414,9 +419,11 @@ namespace WpfApp1
                             var endInt2 = getInt1 + changeInt2;
                             endInt2 = endInt2 < 1 ? 1 : endInt2;
                             strs.WriteLine(string.Format("{0}", endInt2));
+                            continue;
                         }
                     }
-
+                    // A line that is not a number, or that no change applies to, stays as it is.
+                    strs.WriteLine(item);
                 }
                 else if (item[0].ToString() == "#")
                 {

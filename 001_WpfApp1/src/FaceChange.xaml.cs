@@ -134,9 +134,9 @@ namespace WpfApp1
 
         /// <summary>
         /// Cuts a line into tokens and appends them to splitStrList. Each token is one of three
-        /// kinds: text before a delimiter, a single backslash, or a run from '{' to '}' or from
-        /// '&lt;' to '&gt;' with both ends kept. The rest of the line is handled by recursion, one
-        /// level per token.
+        /// kinds: text before a delimiter or up to the line end, a single backslash, or a run from
+        /// '{' to '}' or from '&lt;' to '&gt;' with both ends kept. The rest of the line is handled
+        /// by recursion, one level per token.
         /// </summary>
         private void InitAllStr(string cStr)
         {
@@ -175,6 +175,8 @@ namespace WpfApp1
             }
             else
             {
+                // No delimiter: the whole rest of the line is one plain token.
+                splitStrList.Add(cStr);
                 return;
             }
             if (string.IsNullOrEmpty(symbolStr))
@@ -223,7 +225,8 @@ namespace WpfApp1
             {
                 return;
             }
-            int nextIndex = symbolIndex;
+            // A delimiter with no closing one is skipped, and the text after it is tokenized.
+            int nextIndex = symbolIndex + 1;
             if (!string.IsNullOrEmpty(symbolStr2))
             {
                 // The token includes both delimiters. For example, in "ab{x/FCOLOR=5}cd" the '{'

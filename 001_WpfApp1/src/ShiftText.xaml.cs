@@ -206,10 +206,10 @@ namespace WpfApp1
                             {
                                 FontMes font = new FontMes(typeRowDic[type], beforeStr, colorStr, type, feed);
                                 lsFontList.Add(font);
-                            }
-                            if (feed)
-                            {
-                                typeRowDic[type]++;
+                                if (feed)
+                                {
+                                    typeRowDic[type]++;
+                                }
                             }
                             count++;
                         }
@@ -818,7 +818,7 @@ namespace WpfApp1
                             selCharCount -= nowCharCount + strLength - beforeCharCount;
                             beforeCharCount = nowCharCount + strLength;
                             nowCharCount += strLength;
-                            fontIndex++;
+                            fontIndex += 2;
                             continue;
                         }
                         else

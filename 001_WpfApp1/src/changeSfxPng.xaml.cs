@@ -1570,16 +1570,17 @@ namespace WpfApp1
                     showMes2 = Path.GetFileName(item);
                     // The order matters. ReadMap fills the layer dictionaries and plistDic,
                     // SplitPlist writes the sprites to scene_temp, and only then can OutSplitePng
-                    // draw them.
+                    // draw them. MoveObjects takes this map's objects, since the next ReadMap
+                    // starts a new objectDic1.
                     ReadMap(item);
                     SplitPlist(); 
                     OutSplitePng();
+                    MoveObjects();
                    
                     // Maps finished so far; this drives the outer bar.
                     exIndex += 1;
                 }
             }
-            MoveObjects();
             MoveUiminimap();
         }
 

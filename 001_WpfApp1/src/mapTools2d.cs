@@ -112,7 +112,7 @@ namespace WpfApp1
 
         string select_Name = "";
 
-        Dictionary<string, int> sourceDic;
+        ConcurrentDictionary<string, int> sourceDic;
         string offsetDir;
 
 
@@ -366,7 +366,7 @@ namespace WpfApp1
             }
             Util.SaveFolderPath(FolderName, "input", textBox1.Text);
             Util.SaveFolderPath(FolderName, "output", textBox2.Text);
-            sourceDic = new Dictionary<string, int>();
+            sourceDic = new ConcurrentDictionary<string, int>();
 
             // Batch mode starts at the first row and skips the single-mode checks below.
             if (makeDir)
@@ -979,7 +979,7 @@ namespace WpfApp1
                                 //偏移计数，用于计算是否在执行完成后提示用户
                                 if (newOffset != "{0,0}")
                                 {
-                                    offsetCount++;
+                                    Interlocked.Increment(ref offsetCount);
                                 }
                                 if (!string.IsNullOrEmpty(newOffset))
                                 {

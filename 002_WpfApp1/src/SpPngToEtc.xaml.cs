@@ -450,8 +450,8 @@ namespace WpfApp1
                 );
 
                 proMaxNum = allList.Count();
-                string animDir = Path.Combine(inPath, "anim");
-                string sceneDir = Path.Combine(inPath, "scene");
+                string animDir = Path.Combine(outPath, "anim");
+                string sceneDir = Path.Combine(outPath, "scene");
                 Parallel.ForEach(allList, new ParallelOptions { MaxDegreeOfParallelism = 4, CancellationToken = token }, (file, state) =>
                 {
                     // Dot folders and already encrypted files are skipped, as are PNGs under anim

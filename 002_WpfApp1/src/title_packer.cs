@@ -108,7 +108,9 @@ namespace WpfApp1
 
         public static string packMapTitle(string name, string path, string out_path)
         {
-            string cmd = "TexturePacker";
+            // Packs the pngs in path into out_path\name.png with its cocos2d plist beside it.
+            string sheet = Path.Combine(out_path, name);
+            string cmd = string.Format("TexturePacker --format cocos2d --sheet \"{0}.png\" --data \"{0}.plist\" \"{1}\"", sheet, path);
 
             System.Diagnostics.Process p = new System.Diagnostics.Process();
             p.StartInfo.FileName = "cmd.exe";
@@ -118,6 +120,9 @@ namespace WpfApp1
             p.StartInfo.RedirectStandardOutput = true;
             p.StartInfo.RedirectStandardError = true;
             p.Start();
+            // Standard output is drained in the background, so the packer never blocks on a full
+            // pipe while its errors are read below.
+            p.BeginOutputReadLine();
             // The "&exit" makes cmd close after the command, so ReadToEnd below can reach end of
             // stream.
             p.StandardInput.WriteLine(cmd + "&exit");

@@ -108,13 +108,14 @@ namespace WpfApp1.Tests
         public void Mapinfo_ReplacesDataRowsWithLinks()
         {
             Txt(Path.Combine(root, "Mir200\\Envir\\MapInfo.txt"), "[D001 Town]", "D001 100,200 -> Cave 50,60");
-            Xls(Path.Combine(root, "Mir200\\Envir\\Data\\cfg_mapinfo.xls"), Row("//from", "x", "y"), Row("old", 1, 1));
+            Xls(Path.Combine(root, "Mir200\\Envir\\Data\\cfg_mapinfo.xls"), Row("//from", "x", "y"), Row("old", 1, 1), Row("//a"), Row("//b"));
 
             Assert.StartsWith("导出成功", new SetMapinfo().Execute(root));
             var sheet = Sheet(Path.Combine(root, "Mir200\\Envir\\Data\\cfg_mapinfo.xls"));
             Assert.Equal("//from", Cell(sheet, 0, 0));
             Assert.Equal("d001,100,200,,cave,50,60", Cells(sheet, 1, 0, 6));
             Assert.Null(Cell(sheet, 2, 0));   // the old data row is gone, not shifted down
+            Assert.Equal("//a,//b", Cell(sheet, 3, 0) + "," + Cell(sheet, 4, 0));   // kept rows move down whole
         }
 
         [Fact]

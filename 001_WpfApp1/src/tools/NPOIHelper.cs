@@ -199,8 +199,9 @@ namespace WpfApp1.tools
         /// </summary>
         public void InsertRow2(int start, int count)//插入行,插入位置,插入数量
         {
-            // Moves only rows start through start+count down by count.
-            sheet.ShiftRows(start, start + count, count);
+            // Moves every row from start to the last row down by count; a start past the last row
+            // moves nothing.
+            sheet.ShiftRows(start, Math.Max(start, sheet.LastRowNum), count);
         }
         /// <summary>
         /// 删除行

@@ -223,8 +223,9 @@ namespace WpfApp1.tools
 
         public void InsertRow2(int start,int count)
         {
-            // Moves only rows start through start+count; rows after that are not moved.
-            sheet.ShiftRows(start, start+count,count);
+            // Moves every row from start to the last row down by count; a start past the last row
+            // moves nothing.
+            sheet.ShiftRows(start, Math.Max(start, sheet.LastRowNum), count);
         }
 
 
