@@ -195,8 +195,8 @@ namespace WpfApp1
             int lastIndex = 0;
             if (symbolStr == "{")
             {
-                // The closing '}' is searched from the start of the line, not from the '{'.
-                Match match4 = new Regex("}", RegexOptions.IgnoreCase).Match(cStr);
+                // The closing '}' is searched from the '{' onward.
+                Match match4 = new Regex("}", RegexOptions.IgnoreCase).Match(cStr, symbolIndex);
                 symbolStr2 = match4.Value;
                 lastIndex = match4.Index;
             }
@@ -204,7 +204,7 @@ namespace WpfApp1
             {
                 string head = cStr.Substring(symbolIndex);
                 // The '>' is searched from the '<' onward. Only if none follows is the first '>'
-                // anywhere in the line used.
+                // anywhere in the line taken; it then stands before the '<', which counts as unclosed.
                 Match match5 = new Regex(">", RegexOptions.IgnoreCase).Match(head);
                 symbolStr2 = match5.Value;
                 lastIndex = match5.Index + symbolIndex;
@@ -225,9 +225,9 @@ namespace WpfApp1
             {
                 return;
             }
-            // A delimiter with no closing one is skipped, and the text after it is tokenized.
+            // A delimiter with no closing one after it is skipped, and the text after it is tokenized.
             int nextIndex = symbolIndex + 1;
-            if (!string.IsNullOrEmpty(symbolStr2))
+            if (!string.IsNullOrEmpty(symbolStr2) && lastIndex >= symbolIndex)
             {
                 // The token includes both delimiters. For example, in "ab{x/FCOLOR=5}cd" the '{'
                 // is at 2 and the '}' at 13, so the token is the 12 characters "{x/FCOLOR=5}" and
@@ -458,9 +458,9 @@ namespace WpfApp1
                         }
                         if(str.Contains("/@"))//</@exit>
                         {
-                            // The part before the first '/' is the caption and the part after it
-                            // is the link.
-                            string[] ssLink = str.Split(new string[] { "/" }, StringSplitOptions.RemoveEmptyEntries);
+                            // The part before the first '/' is the caption, empty in "</@exit>", and
+                            // the part after it is the link.
+                            string[] ssLink = str.Split(new string[] { "/" }, StringSplitOptions.None);
                             string strLink = string.Empty;
                             if (!string.IsNullOrEmpty(ssLink[1]))
                             {

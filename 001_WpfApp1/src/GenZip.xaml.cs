@@ -117,6 +117,8 @@ namespace WpfApp1 {
 			InitializeComponent();
 			AddToolTip();
 			Title += Util.GetWebsiteStr();
+			// An empty list until the input folder exists, so the select and sort handlers have a list to walk.
+			fileListView.ItemsSource = new ObservableCollection<EditShowInfo>();
 			closeSetFunc = new CloseSetDel(UpdateNewKey);
 		}
 
@@ -137,7 +139,7 @@ namespace WpfApp1 {
 			UpdateNewKey();
 			InitLoadAnim();
 			InitShowTimer();
-			// These are computed once here, from the input folder shown at load.
+			// These follow the input folder: set here at load and again when it changes.
 			jsonPath = Path.Combine(textBox1.Text, ".garvovo", "dev_zip_config.json");
 			isResJsonPath = Path.Combine(textBox1.Text, ".garvovo", "dev_res_config.json");
 			toolType = Util.GetFolderPath("SetPath", "toolType");
@@ -199,6 +201,8 @@ namespace WpfApp1 {
 			// without rebuilding the config.
 			if (loadComplete && !string.IsNullOrEmpty(textBox1.Text)) {
 				inPath = textBox1.Text;
+				jsonPath = Path.Combine(textBox1.Text, ".garvovo", "dev_zip_config.json");
+				isResJsonPath = Path.Combine(textBox1.Text, ".garvovo", "dev_res_config.json");
                 InitConfig(true);
                 RushDirMes(textBox1.Text);
             }
@@ -867,7 +871,9 @@ namespace WpfApp1 {
 
 		private void CmdProcess_Exited(object sender, EventArgs e) {
 			// This is raised off the UI thread. Clearing _isRun lets the next timer tick stop the
-			// timer and reset the controls.
+			// timer and reset the controls. WaitForExit first waits until the redirected output and
+			// error have been read to their end, so errorStr is complete.
+			exeProcess.WaitForExit();
 			_isRun = false;
 			if (string.IsNullOrEmpty(errorStr)) {
 				string runStr = "运行成功\n";

@@ -166,7 +166,7 @@ namespace WpfApp1
         /// </summary>
         private void btnCommandClicked(object sender, RoutedEventArgs e)
         {
-            if (textBox2.Text.Length == 0 || textBox1.Text.Length == 0)
+            if (textBox2.Text.Length == 0 || !Directory.Exists(textBox1.Text))
             {
                 MessageBox.Show("请选择文件夹！", "提示");
                 return;
@@ -312,6 +312,10 @@ namespace WpfApp1
                                             p.StartInfo.RedirectStandardError = true;
 
                                             p.Start();
+                                            // Both outputs are drained, so a full pipe cannot
+                                            // block the quantizer.
+                                            p.BeginOutputReadLine();
+                                            p.BeginErrorReadLine();
                                             // Waiting here holds one loop thread per process, so
                                             // at most 10 quantizer processes run at once.
                                             p.WaitForExit();

@@ -408,6 +408,9 @@ namespace WpfApp1
                     }
                 };
                 proc.Start();
+                // Both outputs are drained, so a full pipe cannot block the tool.
+                proc.BeginOutputReadLine();
+                proc.BeginErrorReadLine();
                 proc.WaitForExit();
                 proc.Close();
                 // If EtcTool produced nothing, this image gets no output here, and CopyAllFile
@@ -479,6 +482,8 @@ namespace WpfApp1
                     proc.StartInfo.RedirectStandardOutput = true;
                     proc.StartInfo.RedirectStandardError = true;
                     proc.Start();
+                    proc.BeginOutputReadLine();
+                    proc.BeginErrorReadLine();
                     proc.WaitForExit();
                     proc.Close();
                     worker.ReportProgress(++file_num);
@@ -796,8 +801,9 @@ namespace WpfApp1
                     }
                 };
                 proc.Start();
-                // Standard error is read to the end before waiting, so a full pipe cannot block
-                // the tool while this thread waits for it to exit.
+                // Standard output is drained and standard error is read to the end before waiting,
+                // so a full pipe cannot block the tool while this thread waits for it to exit.
+                proc.BeginOutputReadLine();
                 string errString = proc.StandardError.ReadToEnd();
                 proc.WaitForExit();
                 proc.Close();
@@ -837,9 +843,10 @@ namespace WpfApp1
                     proc.StartInfo.RedirectStandardOutput = true;
                     proc.StartInfo.RedirectStandardError = true;
                     proc.Start();
+                    var outTask = proc.StandardOutput.ReadToEndAsync();
                     string errString = proc.StandardError.ReadToEnd();
                     Console.WriteLine("errString" + errString);
-                    var strOuput = proc.StandardOutput.ReadToEnd();
+                    var strOuput = outTask.Result;
                     Console.WriteLine("strOuput:" + strOuput);
                     proc.WaitForExit();
                     proc.Close();
@@ -939,9 +946,10 @@ namespace WpfApp1
                 proc.StartInfo.RedirectStandardOutput = true;
                 proc.StartInfo.RedirectStandardError = true;
                 proc.Start();
+                var outTask = proc.StandardOutput.ReadToEndAsync();
                 string errString = proc.StandardError.ReadToEnd();
                 Console.WriteLine("errString" + errString);
-                var strOuput = proc.StandardOutput.ReadToEnd();
+                var strOuput = outTask.Result;
                 Console.WriteLine("strOuput:" + strOuput);
                 proc.WaitForExit();
                 proc.Close();

@@ -333,7 +333,8 @@ namespace WpfApp1
                                     // The line differs from the fragment at this offset, so the
                                     // remaining fragments are matched against the end of the line
                                     // instead. endIndex counts the unchanged characters at the
-                                    // right, and whatever lies between becomes one fragment in
+                                    // right that lie after the matched left part, and whatever
+                                    // lies between becomes one fragment in
                                     // this fragment's colour. Example: with fragments "AB", "CD",
                                     // "EF" and the line "ABXXEF", "AB" matches, "XX" differs from
                                     // "CD" and "EF" matches the end. So "XX" takes the colour of
@@ -342,7 +343,7 @@ namespace WpfApp1
                                     for (int k = lsFontList.Count - 1; k > j; k--)
                                     {
                                         string substr = lsFontList[k].Str;
-                                        if (str.Length - substr.Length - endIndex >= 0 &&
+                                        if (str.Length - substr.Length - endIndex >= strIndexOffset &&
                                             str.Substring(str.Length - substr.Length - endIndex, substr.Length) == substr)
                                         {
                                             endIndex += substr.Length;

@@ -233,10 +233,11 @@ namespace WpfApp1
                         outPutStr = outPutStr.Substring(0, outPutStr.Length - 1);
                     }
                     var tempArr = outPutStr.Split(new string[] { "/FCOLOR=" }, StringSplitOptions.RemoveEmptyEntries);
-                    // A piece is dropped unless it has text before and an id after exactly one
-                    // "/FCOLOR=".
+                    // A piece without text before and an id after exactly one "/FCOLOR=", such as
+                    // plain untagged text, keeps its text in the preview's default colour.
                     if (tempArr.Length != 2)
                     {
+                        paragraph.Inlines.Add(new Run(outPutStr));
                         continue;
                     }
                     Run nameRun = new Run(tempArr[0]);

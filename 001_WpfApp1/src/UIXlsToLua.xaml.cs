@@ -658,10 +658,10 @@ namespace WpfApp1
             inStr = inStr.Replace("\r\n", "");
             inStr = inStr.Replace("\n", "");
 
-            // Text that holds a double quote is wrapped in single quotes instead.
+            // Text that holds a double quote is wrapped in single quotes instead, its apostrophes escaped.
             if (inStr.Contains('"'))
             {
-                return "'" + inStr + "'";
+                return "'" + inStr.Replace("'", "\\'") + "'";
             }
             else
             {
@@ -800,7 +800,7 @@ namespace WpfApp1
                         string rowUseIndexStr = "-65536";
                         foreach (var keyInfo in keyDic)
                         {
-                            if (thisRow[keyInfo.Key] != null)
+                            if (keyInfo.Key < thisRow.Count && thisRow[keyInfo.Key] != null)
                             {
                                 string cellContentStr = thisRow[keyInfo.Key].ToString();
                                 if (!string.IsNullOrWhiteSpace(keyInfo.Value[0]) && !string.IsNullOrWhiteSpace(cellContentStr))

@@ -793,6 +793,8 @@ namespace WpfApp1
                     p2.StartInfo.RedirectStandardOutput = true;
                     p2.StartInfo.RedirectStandardError = true;
                     p2.Start();
+                    // Standard error is drained as it comes, so a full pipe cannot block the tool.
+                    p2.BeginErrorReadLine();
                     string strOuput2 = p2.StandardOutput.ReadToEnd();
                    
                     p2.WaitForExit();
@@ -1672,6 +1674,9 @@ namespace WpfApp1
             p.StartInfo.RedirectStandardOutput = true;
             p.StartInfo.RedirectStandardError = true;
             p.Start();
+            // Both outputs are drained, so a full pipe cannot block the tool.
+            p.BeginOutputReadLine();
+            p.BeginErrorReadLine();
             p.WaitForExit();
             p.Close();
         }
@@ -2053,6 +2058,7 @@ namespace WpfApp1
             // its own size, without scaling.
             sGraphic.DrawImage(image, new System.Drawing.Rectangle(x * 48 + cWidth, startY, image.Width, image.Height),
                                new System.Drawing.Rectangle(0, 0, image.Width, image.Height), GraphicsUnit.Pixel);
+            image.Dispose();
         }
 
         private void OutAllClicked()

@@ -572,9 +572,10 @@ namespace WpfApp1
                     exep.StartInfo.RedirectStandardOutput = true;//由调用程序获取输出信息 
                     exep.StartInfo.RedirectStandardError = true;//重定向标准错误输出    
                     exep.Start();
+                    exep.BeginErrorReadLine();
 
-                    // Standard output is read to the end before WaitForExit, so a full output pipe
-                    // cannot stall the tool.
+                    // Standard error is drained as it comes and standard output is read to the end
+                    // before WaitForExit, so neither full pipe can stall the tool.
                     string resultString = exep.StandardOutput.ReadToEnd();
                     Console.WriteLine("resultString ==== " + resultString);
 
@@ -691,6 +692,8 @@ namespace WpfApp1
                     }
                 };
                 exep.Start();
+                // Standard output is read alongside, so a full output pipe cannot stall EtcTool.
+                var outputTask = exep.StandardOutput.ReadToEndAsync();
                 // Any standard-error text from EtcTool counts as a failure of that file, and its
                 // path joins the list shown to the user.
                 string errorString = exep.StandardError.ReadToEnd();
@@ -699,7 +702,7 @@ namespace WpfApp1
                     errorStr = errorString;
                     errorPngName += @file + "\n";
                 }
-                string resultString = exep.StandardOutput.ReadToEnd();
+                string resultString = outputTask.Result;
                
                
                 exep.WaitForExit();
@@ -744,12 +747,13 @@ namespace WpfApp1
                     }
                };
                exep.Start();
+               var outputTask = exep.StandardOutput.ReadToEndAsync();
                string errorString = exep.StandardError.ReadToEnd();
                if (!string.IsNullOrEmpty(errorString))
                {
                    errorStr = errorString;
                }
-               string resultString = exep.StandardOutput.ReadToEnd();
+               string resultString = outputTask.Result;
 
                exep.WaitForExit();
                exep.Close();

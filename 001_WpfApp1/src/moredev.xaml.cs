@@ -68,6 +68,8 @@ namespace WpfApp1
             InitializeComponent();
             AddToolTip();
             this.Title += Util.GetWebsiteStr();
+            // An empty list until the input folder exists, so the select and sort handlers have a list to walk.
+            fileListView.ItemsSource = new ObservableCollection<MoreEditShowInfo>();
             closeSetFunc = UpdateNewKey;
         }
 
@@ -651,7 +653,9 @@ namespace WpfApp1
         private void CmdProcess_Exited(object sender, EventArgs e)
         {
             // Exited is raised on a thread-pool thread. Clearing _isRun lets the UI-thread timer
-            // stop and reset the controls on its next tick.
+            // stop and reset the controls on its next tick. WaitForExit first waits until the
+            // redirected output and error have been read to their end, so errorStr is complete.
+            exeProcess.WaitForExit();
             _isRun = false;
             //执行成功
             if (string.IsNullOrEmpty(errorStr))

@@ -307,6 +307,9 @@ namespace WpfApp1
 						process.StartInfo.RedirectStandardOutput = true;
 						process.StartInfo.RedirectStandardError = true;
 						process.Start();
+						// Both outputs are drained, so a full pipe cannot block the tool.
+						process.BeginOutputReadLine();
+						process.BeginErrorReadLine();
 						process.WaitForExit();
 						process.Close();
 
@@ -483,6 +486,9 @@ namespace WpfApp1
 					process.StartInfo.RedirectStandardOutput = true;
 					process.StartInfo.RedirectStandardError = true;
 					process.Start();
+					// Both outputs are drained, so a full pipe cannot block the tool.
+					process.BeginOutputReadLine();
+					process.BeginErrorReadLine();
 					process.WaitForExit();
 					process.Close();
 

@@ -274,7 +274,7 @@ namespace WpfApp1.Tests
         }
 
         // An existing cfg_monitems.xls: drops start at the first row that is not a "//" row; a
-        // sheet holding only its three header rows keeps all three.
+        // sheet holding only its three header rows keeps all three; old rows past the new drops go.
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -288,6 +288,7 @@ namespace WpfApp1.Tests
             var sheet = Sheet(Path.Combine(Env, "Data/cfg_monitems.xls"));
             Assert.Equal("//IDX,MON_NAME", Cells(sheet, 2, 0, 1));
             Assert.Equal("1,Hen", Cells(sheet, 3, 0, 1));
+            Assert.Null(sheet.GetRow(4));
         }
 
         // A step that fails must not be reported as success (and must not wipe the old table).

@@ -34,10 +34,11 @@ namespace WpfApp1.Ui
             int rowstart = 3;
             string mongePath2 = Path.Combine(inPath, "Data/cfg_monitems.xls");
             NPOIHelper nPOIHelper;
+            ISheet sheetInt;
             if (!File.Exists(mongePath2))
             {
                 nPOIHelper = new NPOIHelper(mongePath2);
-                nPOIHelper.CreateXml("Sheet1");
+                sheetInt = nPOIHelper.CreateXml("Sheet1");
 
                 nPOIHelper.setCellValue(0, 0, "//ver");
                 nPOIHelper.setCellValue(1, 0, "//ID序号");
@@ -83,7 +84,7 @@ namespace WpfApp1.Ui
             else
             {
                 nPOIHelper = new NPOIHelper(mongePath2);
-                ISheet sheetInt = nPOIHelper.ReadXml();
+                sheetInt = nPOIHelper.ReadXml();
 
                 // For an existing workbook, the scan stops at the first row that is missing, has
                 // no first cell, or has a first cell without "//". That row's index becomes
@@ -165,6 +166,11 @@ namespace WpfApp1.Ui
                     i2++;
                     rowstart++;
                 }
+            }
+            // Rows left from a longer earlier output are removed.
+            for (int r = sheetInt.LastRowNum; r >= rowstart; r--)
+            {
+                nPOIHelper.RemoveRow(r);
             }
             // Any write failure is reported as the file being in use, and the exception detail is
             // dropped.
