@@ -204,7 +204,8 @@ namespace WpfApp1
             {
                 string head = cStr.Substring(symbolIndex);
                 // The '>' is searched from the '<' onward. Only if none follows is the first '>'
-                // anywhere in the line taken; it then stands before the '<', which counts as unclosed.
+                // anywhere in the line taken; it then stands before the '<', which counts as
+                // unclosed.
                 Match match5 = new Regex(">", RegexOptions.IgnoreCase).Match(head);
                 symbolStr2 = match5.Value;
                 lastIndex = match5.Index + symbolIndex;
@@ -225,7 +226,8 @@ namespace WpfApp1
             {
                 return;
             }
-            // A delimiter with no closing one after it is skipped, and the text after it is tokenized.
+            // A delimiter with no closing one after it is skipped, and the text after it is
+            // tokenized.
             int nextIndex = symbolIndex + 1;
             if (!string.IsNullOrEmpty(symbolStr2) && lastIndex >= symbolIndex)
             {
@@ -458,8 +460,8 @@ namespace WpfApp1
                         }
                         if(str.Contains("/@"))//</@exit>
                         {
-                            // The part before the first '/' is the caption, empty in "</@exit>", and
-                            // the part after it is the link.
+                            // The part before the first '/' is the caption, empty in
+                            // "</@exit>", and the part after it is the link.
                             string[] ssLink = str.Split(new string[] { "/" }, StringSplitOptions.None);
                             string strLink = string.Empty;
                             if (!string.IsNullOrEmpty(ssLink[1]))

@@ -117,7 +117,8 @@ namespace WpfApp1 {
 			InitializeComponent();
 			AddToolTip();
 			Title += Util.GetWebsiteStr();
-			// An empty list until the input folder exists, so the select and sort handlers have a list to walk.
+			// An empty list until the input folder exists, so the select and sort handlers have a
+			// list to walk.
 			fileListView.ItemsSource = new ObservableCollection<EditShowInfo>();
 			closeSetFunc = new CloseSetDel(UpdateNewKey);
 		}

@@ -658,7 +658,8 @@ namespace WpfApp1
             inStr = inStr.Replace("\r\n", "");
             inStr = inStr.Replace("\n", "");
 
-            // Text that holds a double quote is wrapped in single quotes instead, its apostrophes escaped.
+            // Text that holds a double quote is wrapped in single quotes instead, with its
+            // apostrophes escaped.
             if (inStr.Contains('"'))
             {
                 return "'" + inStr.Replace("'", "\\'") + "'";

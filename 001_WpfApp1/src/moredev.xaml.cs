@@ -68,7 +68,8 @@ namespace WpfApp1
             InitializeComponent();
             AddToolTip();
             this.Title += Util.GetWebsiteStr();
-            // An empty list until the input folder exists, so the select and sort handlers have a list to walk.
+            // An empty list until the input folder exists, so the select and sort handlers have a
+            // list to walk.
             fileListView.ItemsSource = new ObservableCollection<MoreEditShowInfo>();
             closeSetFunc = UpdateNewKey;
         }
