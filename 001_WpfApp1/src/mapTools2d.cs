@@ -129,6 +129,9 @@ namespace WpfApp1
             InitializeComponent();
             AddToolTip();
             Title += Util.GetWebsiteStr();
+            // An empty list until batch mode finds the import folder, so the start, rename and id
+            // handlers have a list to walk.
+            fileinfo_list.ItemsSource = new ObservableCollection<FileListInfo>();
             //设置输入路径路径
             textBox1.Text = Util.GetFolderPath(FolderName, "input");//设置输入路径路径
             textBox2.Text = Util.GetFolderPath(FolderName, "output", "generalOut");//设置输出路径
@@ -1806,7 +1809,10 @@ namespace WpfApp1
             }
             catch (Exception)
             {
-
+                // A row whose packing setup throws is marked as failed, and the chain moves on.
+                (fileinfo_list.Items.GetItemAt(runIndex) as FileListInfo).file_state = "失败";
+                runIndex++;
+                RunTextChange();
             }
 
         }
